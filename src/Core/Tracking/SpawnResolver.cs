@@ -27,7 +27,7 @@ public static class SpawnResolver
   public static TrackedState Host(SpawnRules rules, in HostReading reading, double now)
   {
     // Altar and placeholder monsters have no timer; only presence and life decide.
-    if (rules.Origin != SpawnOrigin.World)
+    if (rules.Origin != SpawnOrigin.Placed)
     {
       if (!reading.Present || !reading.Alive)
         return NotPlaced(rules, reading.GuardsAlive, reading.GuardsTotal, StateSource.Host);
@@ -60,7 +60,7 @@ public static class SpawnResolver
     if (rules.HasWindow && !GameClock.InWindow(now, rules.WindowStart, rules.WindowEnd))
       return Window(rules, now, false, StateSource.None, null);
 
-    if (rules.Origin != SpawnOrigin.World)
+    if (rules.Origin != SpawnOrigin.Placed)
       return NotPlaced(rules, -1, 0, StateSource.None);
 
     // Estimated from the remembered death plus corpse and respawn time, so it is flagged as an

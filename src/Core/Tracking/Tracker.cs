@@ -175,7 +175,7 @@ namespace PocketCompendium.Core.Tracking
                 return;
             foreach (var monster in _monsters)
             {
-                if (monster.Zone != id || monster.Rules.Origin != SpawnOrigin.Map)
+                if (monster.Zone != id || monster.Rules.Origin != SpawnOrigin.Placed)
                     continue;
                 if (_memory.Renewal(monster.Key, monster.Rules, Now))
                     _memoryChanged = true;
@@ -363,7 +363,7 @@ namespace PocketCompendium.Core.Tracking
                 if (monster.Placed == null)
                     monster.Live = null;
             }
-            foreach (var found in Object.FindObjectsOfType(Il2CppType.Of<Il2Cpp.Monster>()))
+            foreach (var found in UnityEngine.Object.FindObjectsOfType(Il2CppType.Of<Il2Cpp.Monster>()))
             {
                 var monster = found.TryCast<Il2Cpp.Monster>();
                 if (monster == null)

@@ -58,7 +58,7 @@ namespace PocketCompendium.Core.Tracking
             // Otherwise the corpse is assumed to have lain for CorpseSeconds. Example: now 1000,
             // last seen up at 990, CorpseSeconds 60, so the death is set to 940.
             memory.DeathAt = shared ? now : now - rules.CorpseSeconds;
-            memory.DeathSource = shared ? StateSource.WatchedIt : StateSource.PlacedCorpse;
+            memory.DeathSource = shared ? StateSource.SeenDeath : StateSource.SeenCorpse;
             return true;
         }
 

@@ -252,7 +252,7 @@ public sealed class SettingsWindow
 
 	public void Destroy()
 	{
-		if (_root != null) Object.Destroy(_root);
+		if (_root != null) UnityEngine.Object.Destroy(_root);
 		_root = null;
 		_nav.Clear();
 		ClearRows();
@@ -373,7 +373,7 @@ public sealed class SettingsWindow
 		// Children are destroyed from the end because Destroy is deferred to the end of the frame,
 		// and walking backwards keeps each index valid either way.
 		for (int index = _content.childCount - 1; index >= 0; index--)
-			Object.Destroy(_content.GetChild(index).gameObject);
+			UnityEngine.Object.Destroy(_content.GetChild(index).gameObject);
 	}
 
 	private void BuildRows(Page page)

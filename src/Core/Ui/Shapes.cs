@@ -118,7 +118,7 @@ public static class Shapes
         return covered / 4f;
     }
 
-    private static Sprite Get(string name, Func<Sprite> make)
+    internal static Sprite Get(string name, Func<Sprite> make)
     {
         // Unity's overloaded null check also catches a sprite destroyed elsewhere, and such a
         // sprite is built again.
@@ -128,7 +128,7 @@ public static class Shapes
         return sprite;
     }
 
-    private static Sprite Make(string name, int width, int height, Func<int, int, float> coverage, Vector4 border)
+    internal static Sprite Make(string name, int width, int height, Func<int, int, float> coverage, Vector4 border)
     {
         var texture = new Texture2D(width, height, TextureFormat.RGBA32, false) { name = name };
         var pixels = new Color32[width * height];

@@ -33,7 +33,7 @@ namespace PocketCompendium.Features.MapPins
 
         protected internal override void Disable()
         {
-            if (_container != null) Object.Destroy(_container.gameObject);
+            if (_container != null) UnityEngine.Object.Destroy(_container.gameObject);
             _container = null;
             _pins.Clear();
         }

@@ -61,7 +61,7 @@ public sealed class WorldMarkersFeature : Feature
         // The views live under the root, so one destroy takes every marker and arrow the feature made.
         if (_root != null)
         {
-            Object.Destroy(_root.gameObject);
+            UnityEngine.Object.Destroy(_root.gameObject);
         }
 
         _root = null;

@@ -4,7 +4,6 @@ using System.Text.Json;
 using Il2Cpp;
 using MelonLoader;
 using PocketCompendium.Core;
-using PocketCompendium.Core.Localization;
 
 namespace PocketCompendium.Features.BestiaryPages.Skills;
 

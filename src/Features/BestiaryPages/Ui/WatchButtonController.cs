@@ -1,5 +1,4 @@
 using Il2Cpp;
-using PocketCompendium.Core.Localization;
 using PocketCompendium.Core.Tracking;
 using UnityEngine;
 

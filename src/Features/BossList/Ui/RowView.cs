@@ -202,7 +202,7 @@ internal sealed class RowView
             // muted colour.
             var text = new StringBuilder("Lv ").Append(monster.Level);
             // The chance is written only for coin-flip spawns that carry a percentage.
-            if (monster.Rules.Origin == SpawnOrigin.CoinFlip &&
+            if (monster.Rules.Origin == SpawnOrigin.Placed &&
                 monster.Rules.ChancePercent is { } chance)
             {
                 text.Append("  <color=").Append(NoteColour).Append(">·  ")

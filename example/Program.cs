@@ -1,0 +1,53 @@
+// The host's part: what MelonLoader and the game would do. It builds a small world in the game's stand-in,
+// loads the mod through the stand-in loader, runs frames with the mouse and keyboard, and prints each text
+// the overlay shows with where it is on screen. It holds no logic of the mod and checks nothing.
+using Example;
+using MelonLoader;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+var game = Path.Combine(Path.GetTempPath(), "PocketCompendiumExample");
+Directory.CreateDirectory(game);
+Environment.CurrentDirectory = game;
+
+Host.Start();
+Host.Frames(2);
+Show("In the world, before any key");
+
+Host.Press(Key.F8);
+Show("F8 opens the settings window");
+
+Step("About");
+Show("The About page");
+
+Step("Layout");
+// The row's switch sits 185 units in from the page's edge, 165 right of where its label starts.
+Step("Lock all panels", 182f);
+Show("Layout, after a click on the lock switch");
+
+Step("Done");
+Show("Done closes the window");
+Console.WriteLine($"\nSaved in {Path.Combine(game, "UserData", "MelonPreferences.cfg")}:");
+Console.WriteLine(File.ReadAllText(Path.Combine("UserData", "MelonPreferences.cfg")));
+
+Loader.Quit();
+
+static void Step(string text, float right = 0f)
+{
+    Console.WriteLine($"> click \"{text}\"{(right > 0 ? $" +{right}" : "")}");
+    Host.Click(text, right);
+}
+
+static void Show(string title)
+{
+    Console.WriteLine($"\n== {title} (frame {Time.frameCount})");
+    var shown = Host.Texts().Select(t =>
+    {
+        var (low, high) = Host.Corners(t);
+        // Screen y grows upward; lines are listed from the top of the screen down.
+        return (X: low.x, Y: Screen.height - high.y, t.VisibleText);
+    }).OrderBy(t => Math.Round(t.Y)).ThenBy(t => t.X).ToList();
+    if (shown.Count == 0) Console.WriteLine("   (the overlay shows nothing)");
+    foreach (var (x, y, text) in shown)
+        Console.WriteLine($"   {x,6:F0},{y,5:F0}  {text.Replace("\n", " / ")}");
+}

@@ -1,0 +1,8 @@
+namespace PocketCompendium.Core.Game;
+
+public enum Tier
+{
+  Elite,
+  Boss,
+  Fabled,
+}

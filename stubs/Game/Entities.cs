@@ -1,0 +1,84 @@
+// Stand-in for the game (Il2Cpp): its entities as plain classes with the fields the mod reads, which the
+// host fills in, and the network handlers the mod patches, which the game calls when a message arrives.
+using System.Runtime.CompilerServices;
+using Il2CppMirror;
+using Il2CppSystem.Collections.Generic;
+
+namespace Il2Cpp
+{
+    public class Level { public int current = 1; }
+
+    public class Health { public int current; }
+
+    public class Entity : NetworkBehaviour
+    {
+        public Level level = new();
+        public Health health = new();
+        public string state = "IDLE";
+        public int idZone;
+        public double lastCombatTime;
+        public List<Entity> aggroList = new();
+    }
+
+    public class Monster : Entity
+    {
+        public bool isBoss;
+        public bool isElite;
+        public bool isFabled;
+        public bool respawn = true;
+        public bool isForgotttenAltarEvent;
+        public bool isSummonable;
+        public bool respawnSummonableReady;
+        public bool hidden;
+        public Monster monsterPH;
+        public float probSpawnPH;
+        public float respawnTime;
+        public float deathTime;
+        public float probabilityRespawn = 1f;
+        public int startSpawnTime;
+        public int endSpawnTime;
+        public double respawnTimeEnd;
+        public object basicInfo;
+        public UnityEngine.Vector2 startPosition;
+
+        public bool IsHidden() => hidden;
+        public string LocalizedName() => name;
+    }
+
+    public class Player : Entity
+    {
+        public static Player localPlayer { get; set; }
+        public Dictionary<string, int> bossesKilled = new();
+
+        /// <summary>The game's handler of an important message from the server (text, colour, sound).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InvokeUserCode_TargetRpcImportantMessage__String__Color__Boolean(NetworkBehaviour obj,
+            NetworkReader reader, NetworkConnectionToClient senderConnection)
+        {
+            ((Player)obj).importantMessages.Add(reader.ReadString());
+        }
+
+        /// <summary>The important messages shown to this player.</summary>
+        public System.Collections.Generic.List<string> importantMessages = new();
+    }
+
+    public class PlayerChat : NetworkBehaviour
+    {
+        /// <summary>The game's handler of an info message from the server.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static void InvokeUserCode_TargetShowInfoMessage__String(NetworkBehaviour obj, NetworkReader reader,
+            NetworkConnectionToClient senderConnection)
+        {
+            ((PlayerChat)obj).infoMessages.Add(reader.ReadString());
+        }
+
+        /// <summary>The info messages shown in the chat.</summary>
+        public System.Collections.Generic.List<string> infoMessages = new();
+    }
+
+    public class NetworkManagerMMO : NetworkManager
+    {
+        /// <summary>The server's clock less this machine's, once the server has told it.</summary>
+        public double offsetNetworkTime;
+    }
+}

@@ -1,0 +1,83 @@
+// Stand-in for Mirror (Il2CppMirror): the server and client flags, the network manager, network behaviours,
+// and the reader and writer with Mirror's string encoding (a 16-bit length plus one, 0 for null, then UTF-8).
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace Il2CppMirror
+{
+    public static class NetworkServer
+    {
+        public static bool active { get; set; }
+    }
+
+    public static class NetworkClient
+    {
+        public static bool active { get; set; }
+    }
+
+    /// <summary>The local clock, in seconds; the game's server time is read against it.</summary>
+    public static class NetworkTime
+    {
+        public static double localTime => UnityEngine.Time.unscaledTime;
+    }
+
+    public class NetworkConnection { }
+
+    public class NetworkConnectionToClient : NetworkConnection { }
+
+    public class NetworkBehaviour : UnityEngine.MonoBehaviour
+    {
+        public uint netId { get; set; }
+        public NetworkConnectionToClient connectionToClient { get; set; }
+    }
+
+    public class NetworkManager : UnityEngine.MonoBehaviour
+    {
+        public static NetworkManager singleton { get; private set; }
+        public string networkAddress { get; set; } = "localhost";
+        internal override void Awake() => singleton = this;
+    }
+
+    public class NetworkWriter
+    {
+        private readonly List<byte> _bytes = new();
+        internal void Write(byte[] bytes) => _bytes.AddRange(bytes);
+        public byte[] ToArray() => _bytes.ToArray();
+    }
+
+    public class NetworkReader
+    {
+        private readonly byte[] _bytes;
+        public NetworkReader(byte[] bytes) => _bytes = bytes;
+        public int Position { get; set; }
+
+        internal byte[] Read(int count)
+        {
+            if (Position + count > _bytes.Length) throw new System.IO.EndOfStreamException("ReadBytes out of range");
+            var read = _bytes[Position..(Position + count)];
+            Position += count;
+            return read;
+        }
+    }
+
+    public static class NetworkWriterExtensions
+    {
+        public static void WriteString(this NetworkWriter writer, string value)
+        {
+            if (value == null) { writer.Write(BitConverter.GetBytes((ushort)0)); return; }
+            var bytes = Encoding.UTF8.GetBytes(value);
+            writer.Write(BitConverter.GetBytes((ushort)(bytes.Length + 1)));
+            writer.Write(bytes);
+        }
+    }
+
+    public static class NetworkReaderExtensions
+    {
+        public static string ReadString(this NetworkReader reader)
+        {
+            var size = BitConverter.ToUInt16(reader.Read(2));
+            return size == 0 ? null : Encoding.UTF8.GetString(reader.Read(size - 1));
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using Example;
+using MelonLoader;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PocketCompendium.Tests;
+
+/// <summary>One game process in a folder of its own, started as the example's host starts it.</summary>
+public abstract class ModRun : IDisposable
+{
+    private readonly string _home = Environment.CurrentDirectory;
+    protected readonly string Folder = Directory.CreateTempSubdirectory("pc-test").FullName;
+
+    protected ModRun()
+    {
+        Environment.CurrentDirectory = Folder;
+        Host.Start();
+    }
+
+    protected static void Restart()
+    {
+        Loader.Quit();
+        Host.Start();
+    }
+
+    protected static IEnumerable<string> Shown() => Host.Texts().Select(t => t.VisibleText);
+
+    public void Dispose()
+    {
+        Loader.Quit();
+        Environment.CurrentDirectory = _home;
+        Directory.Delete(Folder, true);
+    }
+}
