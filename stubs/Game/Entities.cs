@@ -60,6 +60,14 @@ namespace Il2Cpp
 
         /// <summary>The important messages shown to this player.</summary>
         public System.Collections.Generic.List<string> importantMessages = new();
+
+        /// <summary>An important message reaches this player: the game's handler reads it off the wire.</summary>
+        public void TargetRpcImportantMessage(string message)
+        {
+            var writer = new NetworkWriter();
+            writer.WriteString(message);
+            InvokeUserCode_TargetRpcImportantMessage__String__Color__Boolean(this, new NetworkReader(writer.ToArray()), null);
+        }
     }
 
     public class PlayerChat : NetworkBehaviour
@@ -74,6 +82,14 @@ namespace Il2Cpp
 
         /// <summary>The info messages shown in the chat.</summary>
         public System.Collections.Generic.List<string> infoMessages = new();
+
+        /// <summary>An info message reaches the player's chat: the game's handler reads it off the wire.</summary>
+        public void TargetShowInfoMessage(string message)
+        {
+            var writer = new NetworkWriter();
+            writer.WriteString(message);
+            InvokeUserCode_TargetShowInfoMessage__String(this, new NetworkReader(writer.ToArray()), null);
+        }
     }
 
     public class NetworkManagerMMO : NetworkManager

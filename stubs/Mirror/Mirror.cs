@@ -51,6 +51,7 @@ namespace Il2CppMirror
         private readonly byte[] _bytes;
         public NetworkReader(byte[] bytes) => _bytes = bytes;
         public int Position { get; set; }
+        public string ReadString() => NetworkReaderExtensions.ReadString(this);
 
         internal byte[] Read(int count)
         {

@@ -11,10 +11,11 @@ public abstract class ModRun : IDisposable
     private readonly string _home = Environment.CurrentDirectory;
     protected readonly string Folder = Directory.CreateTempSubdirectory("pc-test").FullName;
 
-    protected ModRun()
+    /// <summary>Without the mod, the world alone, for a test that drives one part as the start would.</summary>
+    protected ModRun(bool mod = true)
     {
         Environment.CurrentDirectory = Folder;
-        Host.Start();
+        Host.Start(mod);
     }
 
     protected static void Restart()
