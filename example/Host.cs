@@ -29,9 +29,97 @@ public static class Host
         ZoneInfo.singleton = new GameObject("ZoneInfo").AddComponent<ZoneInfo>();
         ZoneInfo.zones = new();
         GameManager.BossesRespawnDictionary.Clear();
+        AddZone("The Old Mill", false);
+        AddZone("Sunken Crypt", true);
+        Journal();
         if (!mod) return;
         Loader.Load(typeof(PocketCompendium.PocketCompendiumMod).Assembly);
         Frames(1);
+    }
+
+    /// <summary>
+    /// The game's own canvas with its journal (the list of elites and bosses and the bestiary page, with
+    /// twelve loot slots in a grid one row high) and its quest panel.
+    /// </summary>
+    private static void Journal()
+    {
+        var canvas = new GameObject("GameCanvas", typeof(RectTransform)).AddComponent<Canvas>();
+        canvas.gameObject.AddComponent<UnityEngine.UI.GraphicRaycaster>();
+        var journal = canvas.gameObject.AddComponent<UIJournal>();
+        UIJournal.singleton = journal;
+        journal.panel = Panel("Journal", canvas.transform, new Vector2(-300f, 0f), new Vector2(700f, 560f));
+        journal.panel.SetActive(false);
+        journal.rectTransformJournal = (RectTransform)journal.panel.transform;
+        journal.content = Panel("Content", journal.panel.transform, new Vector2(-240f, 0f), new Vector2(200f, 520f)).transform;
+        var list = journal.content.gameObject.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+        list.cellSize = new Vector2(60f, 60f);
+        list.constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+        list.constraintCount = 3;
+        var prefab = new GameObject("Slot", typeof(RectTransform));
+        journal.slotPrefab = prefab.AddComponent<UIJournalSlot>();
+        journal.slotPrefab.button = prefab.AddComponent<UnityEngine.UI.Button>();
+        prefab.AddComponent<UnityEngine.UI.Image>();
+        journal.slotPrefab.frameSelected = Panel("Selected", prefab.transform, Vector2.zero, new Vector2(60f, 60f)).AddComponent<UnityEngine.UI.Image>();
+
+        var detail = canvas.gameObject.AddComponent<UIBestiaryDetail>();
+        UIBestiaryDetail.singleton = detail;
+        var page = journal.panel.transform;
+        detail.nameBoss = Text("Name", page, 100f, 24f);
+        detail.levelBoss = Text("Level", page, 100f, 54f);
+        detail.zoneBoss = Text("Zone", page, 100f, 84f);
+        detail.healthBoss = Text("Health", page, 100f, 114f);
+        detail.damageBoss = Text("Damage", page, 100f, 144f);
+        detail.loreBoss = Text("Lore", page, 100f, 174f);
+        var grid = Panel("Loot", page, new Vector2(120f, -180f), new Vector2(376f, 56f));
+        grid.AddComponent<UnityEngine.UI.RectMask2D>();
+        var layout = grid.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+        layout.cellSize = new Vector2(56f, 56f);
+        layout.spacing = new Vector2(8f, 8f);
+        layout.constraint = UnityEngine.UI.GridLayoutGroup.Constraint.FixedColumnCount;
+        layout.constraintCount = 6;
+        var slots = new UIBestiaryLoot[12];
+        for (var i = 0; i < slots.Length; i++)
+        {
+            var slot = Panel("Loot" + i, grid.transform, Vector2.zero, new Vector2(56f, 56f));
+            slots[i] = slot.AddComponent<UIBestiaryLoot>();
+            slots[i].image = slot.AddComponent<UnityEngine.UI.Image>();
+            slots[i].tooltip = slot.AddComponent<UIShowToolTip>();
+            slot.SetActive(false);
+        }
+        (detail.loot0, detail.loot1, detail.loot2, detail.loot3, detail.loot4, detail.loot5) = (slots[0], slots[1], slots[2], slots[3], slots[4], slots[5]);
+        (detail.loot6, detail.loot7, detail.loot8, detail.loot9, detail.loot10, detail.loot11) = (slots[6], slots[7], slots[8], slots[9], slots[10], slots[11]);
+
+        var quests = canvas.gameObject.AddComponent<UIQuests>();
+        UIQuests.singleton = quests;
+        quests.panel = Panel("Quests", canvas.transform, new Vector2(300f, 0f), new Vector2(500f, 560f));
+        quests.panel.SetActive(false);
+        Text("TitleText", Panel("Title", quests.panel.transform, Vector2.zero, new Vector2(200f, 30f)).transform, 0f, 0f);
+        Text("NumberQuestsText", quests.panel.transform, 0f, 40f);
+        var close = Panel("ButtonClose", quests.panel.transform, Vector2.zero, new Vector2(30f, 30f));
+        close.AddComponent<UnityEngine.UI.Image>();
+        close.AddComponent<UnityEngine.UI.Button>();
+        foreach (var name in new[] { "Quests", "ActiveQuests", "CompletedQuests" }) Panel(name, quests.panel.transform, Vector2.zero, Vector2.one);
+    }
+
+    private static GameObject Panel(string name, Transform parent, Vector2 at, Vector2 size)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        var rect = (RectTransform)go.transform;
+        rect.anchoredPosition = at;
+        rect.sizeDelta = size;
+        return go;
+    }
+
+    // A line of the page, its top-left corner at (x, y) from the page's top-left.
+    private static TextMeshProUGUI Text(string name, Transform parent, float x, float y)
+    {
+        var text = Panel(name, parent, Vector2.zero, new Vector2(400f, 24f)).AddComponent<TextMeshProUGUI>();
+        text.fontSize = 16f;
+        var rect = text.rectTransform;
+        rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0f, 1f);
+        rect.anchoredPosition = new Vector2(x, -y);
+        return text;
     }
 
     /// <summary>Joined to a server someone else hosts, at that address.</summary>
@@ -41,13 +129,14 @@ public static class Host
         NetworkManager.singleton.networkAddress = address;
     }
 
-    /// <summary>A zone: its root object, listed under the next zone id with its name.</summary>
-    public static GameObject Zone(string name, bool dungeon = false)
+    /// <summary>A zone's root object.</summary>
+    public static GameObject Zone(string name) => ZoneInfo.singleton.fullZones.First(zone => zone.name == name);
+
+    // Listed under the next zone id with its name.
+    private static void AddZone(string name, bool dungeon)
     {
-        var root = new GameObject(name);
         ZoneInfo.zones[ZoneInfo.singleton.fullZones.Count] = new Zone { name = name, isDungeon = dungeon };
-        ZoneInfo.singleton.fullZones.Add(root);
-        return root;
+        ZoneInfo.singleton.fullZones.Add(new GameObject(name));
     }
 
     /// <summary>
@@ -68,6 +157,8 @@ public static class Host
         monster.respawnTime = 600f;
         monster.deathTime = 60f;
         monster.startPosition = at;
+        monster.nameEntity = name;
+        monster.idZone = ZoneInfo.singleton.fullZones.IndexOf(zone);
         GameManager.singleton.elitesBosses.Add(monster);
         return monster;
     }

@@ -4,6 +4,7 @@ using PocketCompendium.Core.Features;
 using PocketCompendium.Core.Feedback;
 using PocketCompendium.Core.Tracking;
 using PocketCompendium.Core.Ui;
+using PocketCompendium.Features.BestiaryPages;
 
 [assembly: MelonInfo(typeof(PocketCompendium.PocketCompendiumMod), "Pocket Compendium",
     PocketCompendium.PocketCompendiumMod.Version, "VelneTix")]
@@ -15,7 +16,7 @@ public sealed class PocketCompendiumMod : MelonMod
 {
     public const string Version = "1.0.0";
 
-    private readonly List<Feature> _features = new();
+    private readonly List<Feature> _features = new() { new BestiaryPagesFeature() };
     private SettingsWindow _settings = null!;
 
     /// <summary>The commit the assembly was built from, which the build puts after the version's "+".</summary>

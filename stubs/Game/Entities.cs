@@ -8,7 +8,37 @@ namespace Il2Cpp
 {
     public class Level { public int current = 1; }
 
-    public class Health { public int current; }
+    public class Health { public int current; public int max; }
+
+    public class Combat
+    {
+        public int damage;
+        public int magicDamage;
+        public int defense;
+        public int magicResist;
+    }
+
+    public struct Skill { public int level; }
+
+    public class Skills
+    {
+        public ScriptableSkill[] skillTemplates = System.Array.Empty<ScriptableSkill>();
+        public List<Skill> skills = new();
+    }
+
+    /// <summary>An item a monster may drop, with its chance, and the higher chance while the dungeon's Fatecharm is carried (0: none).</summary>
+    public class ItemDropChance
+    {
+        public ScriptableItem item;
+        public float probability;
+        public float probabilityFatecharm;
+    }
+
+    public class ItemSlot
+    {
+        public ScriptableItem item;
+        public int amount = 1;
+    }
 
     public class Entity : NetworkBehaviour
     {
@@ -41,6 +71,12 @@ namespace Il2Cpp
         public object basicInfo;
         public UnityEngine.Vector2 startPosition;
 
+        public string nameEntity;
+        public string lore = "";
+        public Combat combat = new();
+        public Skills skills = new();
+        public List<ItemDropChance> dropChances = new();
+
         public bool IsHidden() => hidden;
         public string LocalizedName() => name;
     }
@@ -49,6 +85,11 @@ namespace Il2Cpp
     {
         public static Player localPlayer { get; set; }
         public Dictionary<string, int> bossesKilled = new();
+        public Entity target;
+        public List<ItemSlot> inventory = new();
+        public List<ItemSlot> backpack = new();
+        // The items this player has found, by name; the bestiary shows the others as silhouettes.
+        public List<string> discoveredItems = new();
 
         /// <summary>The game's handler of an important message from the server (text, colour, sound).</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -10,6 +10,17 @@ namespace Il2Cpp
         public static GameManager singleton { get; set; }
         public static Dictionary<string, double> BossesRespawnDictionary { get; } = new();
         public static string languageSelected { get; set; } = "English";
+        public static bool isUsingGamepad { get; set; }
+        public static bool isLocalPlayerActive { get; set; } = true;
+        public static bool isPointerOverUI { get; set; }
+        public static bool IsGamepadSkillbarAssignmentActive { get; set; }
+        // The panel that has the gamepad's focus.
+        public static GameObject gamepadMenu { get; set; }
+        public static bool IsGamepadMenuFocused(GameObject panel) => gamepadMenu == panel;
+        // The layers of what the player clicks on in the world: clickable objects, everything, monsters.
+        public static ContactFilter2D clickableFilter { get; set; } = new() { layerMask = new LayerMask { value = 1 << 8 } };
+        public static ContactFilter2D noFilter { get; set; } = new() { layerMask = new LayerMask { value = 1 << 0 } };
+        public static ContactFilter2D monsterFilter { get; set; } = new() { layerMask = new LayerMask { value = 1 << 9 } };
         public List<Monster> elitesBosses = new();
     }
 
@@ -17,6 +28,8 @@ namespace Il2Cpp
     {
         public string name;
         public bool isDungeon;
+        // The dungeon's Fatecharm, if it has one.
+        public ScriptableItem fatecharm;
     }
 
     public class ZoneInfo : MonoBehaviour
@@ -52,15 +65,13 @@ namespace Il2Cpp
 
     public class ScriptableItem : ScriptableObject
     {
+        public string nameItem;
+        public Sprite image;
         public string LocalizedName() => name;
+        public string ToolTip() => name;
         public static string LocalizedDurabilityPercent(int percent) => percent + "%";
         public static string LocalizedTerm(string key, string fallback) => fallback;
         public static string LocalizedZoneName(int zoneId, string fallback) => fallback;
-    }
-
-    public class ScriptableSkill : ScriptableObject
-    {
-        public string LocalizedDisplayName() => name;
     }
 
     public static class EntityNameLocalization
@@ -79,10 +90,4 @@ namespace Il2Cpp
         public static string Localize(string key, string fallback) => fallback;
     }
 
-    public static class UIUtils
-    {
-        /// <summary>Whether a game text field has the keyboard; the host sets it.</summary>
-        public static bool inputActive { get; set; }
-        public static bool AnyInputActive() => inputActive;
-    }
 }

@@ -42,3 +42,9 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         public static implicit operator Il2CppStructArray<T>(T[] items) => new(items);
     }
 }
+
+namespace Il2CppInterop.Runtime.Injection
+{
+    /// <summary>Registers managed classes with Il2Cpp; nothing needs it here.</summary>
+    public static class ClassInjector { }
+}

@@ -5,7 +5,7 @@ using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {
-    public enum Key { LeftShift, RightShift, F7, F8, F9, F10, F11, F12 }
+    public enum Key { LeftShift, RightShift, LeftAlt, RightAlt, F7, F8, F9, F10, F11, F12 }
 
     public class InputSettings
     {
@@ -23,6 +23,7 @@ namespace UnityEngine.InputSystem
             Mouse.current.leftButton.EndFrame();
             Mouse.current.scroll.Set(Vector2.zero);
             foreach (var key in Keyboard.current.Keys) key.EndFrame();
+            foreach (var button in Gamepad.current.Buttons) button.EndFrame();
         }
     }
 
@@ -43,6 +44,16 @@ namespace UnityEngine.InputSystem
         public KeyControl this[Key key] => _keys.TryGetValue(key, out var control) ? control : _keys[key] = new KeyControl();
         public KeyControl leftShiftKey => this[Key.LeftShift];
         public KeyControl rightShiftKey => this[Key.RightShift];
+        public KeyControl leftAltKey => this[Key.LeftAlt];
+        public KeyControl rightAltKey => this[Key.RightAlt];
+    }
+
+    public class Gamepad
+    {
+        public static Gamepad current { get; } = new();
+        public DpadControl dpad { get; } = new();
+        public ButtonControl buttonSouth { get; } = new();
+        internal IEnumerable<ButtonControl> Buttons => new[] { dpad.up, dpad.down, dpad.left, dpad.right, buttonSouth };
     }
 }
 
@@ -66,6 +77,14 @@ namespace UnityEngine.InputSystem.Controls
 
     public class KeyControl : ButtonControl { }
 
+    public class DpadControl
+    {
+        public ButtonControl up { get; } = new();
+        public ButtonControl down { get; } = new();
+        public ButtonControl left { get; } = new();
+        public ButtonControl right { get; } = new();
+    }
+
     public class Vector2Control
     {
         private Vector2 _value;
@@ -78,6 +97,21 @@ namespace UnityEngine.InputSystem.Controls
 
 namespace UnityEngine.InputSystem.UI
 {
-    /// <summary>The module the game's event system reads the pointer through.</summary>
-    public class InputSystemUIInputModule : EventSystems.UIBehaviour { }
+    /// <summary>The module the game's event system reads its input through: the gamepad's pad moves the selection.</summary>
+    public class InputSystemUIInputModule : EventSystems.UIBehaviour
+    {
+        private void Update()
+        {
+            var system = GetComponent<EventSystems.EventSystem>();
+            var selected = system?.currentSelectedGameObject?.GetComponent<UnityEngine.UI.Selectable>();
+            if (selected == null) return;
+            var pad = Gamepad.current.dpad;
+            var next = pad.up.wasPressedThisFrame ? selected.navigation.selectOnUp
+                : pad.down.wasPressedThisFrame ? selected.navigation.selectOnDown
+                : pad.left.wasPressedThisFrame ? selected.navigation.selectOnLeft
+                : pad.right.wasPressedThisFrame ? selected.navigation.selectOnRight
+                : null;
+            if (next != null) system.SetSelectedGameObject(next.gameObject);
+        }
+    }
 }

@@ -92,14 +92,26 @@ namespace MelonLoader
             return mod;
         }
 
-        /// <summary>One frame: time advances, each mod updates, then what was destroyed goes.</summary>
+        /// <summary>
+        /// One frame: time advances, the game's behaviours run their Update, then each mod updates, what
+        /// was destroyed goes, and the layout groups place their children.
+        /// </summary>
         public static void Frame(float deltaTime = 1f / 60f)
         {
             UnityEngine.Time.frameCount++;
             UnityEngine.Time.deltaTime = deltaTime;
             UnityEngine.Time.time += deltaTime;
             UnityEngine.Time.unscaledTime += deltaTime;
+            foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
+                if (behaviour.enabled && behaviour.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public
+                        | BindingFlags.NonPublic, Type.EmptyTypes) is { } update)
+                {
+                    // Unity logs what an Update throws and goes on with the frame.
+                    try { update.Invoke(behaviour, null); }
+                    catch (TargetInvocationException error) { Console.WriteLine($"[Unity] {error.InnerException}"); }
+                }
             Call(m => m.OnUpdate());
+            foreach (var grid in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.GridLayoutGroup>()) grid.Layout();
             UnityEngine.InputSystem.InputSystem.EndFrame();
         }
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 namespace UnityEngine
@@ -16,7 +17,7 @@ namespace UnityEngine
         private static readonly List<Object> Live = new();
         private static readonly List<Object> Doomed = new();
         private static int _lastId;
-        private readonly int _id = ++_lastId;
+        private int _id = ++_lastId;
         private string _name = "";
 
         public Object() => Live.Add(this);
@@ -78,6 +79,24 @@ namespace UnityEngine
 
         internal static Object[] FindAll(System.Type type) => Find(type, true);
 
+        /// <summary>A copy of the object with its whole hierarchy, each component copied field by field.</summary>
+        public static T Instantiate<T>(T original, Transform parent) where T : Object
+        {
+            var go = (original as GameObject) ?? ((Component)(object)original).gameObject;
+            var copy = go.CloneTree(parent);
+            return original is GameObject ? (T)(object)copy : (T)(object)copy.GetComponent(original.GetType());
+        }
+
+        /// <summary>A copy registered as a new live object.</summary>
+        internal Object CopyAsNew()
+        {
+            var copy = (Object)MemberwiseClone();
+            copy._id = ++_lastId;
+            copy.Destroyed = false;
+            Live.Add(copy);
+            return copy;
+        }
+
         private static bool Alive(Object o) => o is not null && !o.Destroyed;
 
         public static bool operator ==(Object a, Object b) =>
@@ -104,7 +123,7 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
-        private readonly List<Component> _components = new();
+        private List<Component> _components = new();
         private bool _active = true;
 
         public GameObject() : this("New Game Object") { }
@@ -161,6 +180,39 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() where T : class => _components.OfType<T>().FirstOrDefault(c => (c as Object)!);
+
+        internal Component GetComponent(System.Type type) => _components.FirstOrDefault(type.IsInstanceOfType);
+
+        internal GameObject CloneTree(Transform parent)
+        {
+            var copies = new Dictionary<Object, Object>();
+            var copy = CloneTree(parent, copies);
+            // As Unity does, a reference inside the copied tree points at its copy.
+            foreach (var made in copies.Values.OfType<Component>().Where(c => c is not Transform))
+                for (var type = made.GetType(); type != typeof(Component); type = type.BaseType)
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (field.GetValue(made) is Object target && copies.TryGetValue(target, out var mapped))
+                            field.SetValue(made, mapped);
+            return copy;
+        }
+
+        private GameObject CloneTree(Transform parent, Dictionary<Object, Object> copies)
+        {
+            var copy = (GameObject)CopyAsNew();
+            copies[this] = copy;
+            copy._components = new List<Component>();
+            foreach (var component in _components)
+            {
+                var made = (Component)component.CopyAsNew();
+                copies[component] = made;
+                made.gameObject = copy;
+                if (made is Transform t) { copy.transform = t; t.ClearHierarchy(); }
+                copy._components.Add(made);
+            }
+            copy.transform.SetParent(parent, false);
+            foreach (var child in transform.Children.ToList()) child.gameObject.CloneTree(copy.transform, copies);
+            return copy;
+        }
 
         internal IEnumerable<Component> Components => _components;
 
@@ -228,10 +280,17 @@ namespace UnityEngine
 
     public class Transform : Component
     {
-        private readonly List<Transform> _children = new();
+        private List<Transform> _children = new();
         private Transform _parent;
 
         internal IReadOnlyList<Transform> Children => _children;
+
+        // A copy starts with no parent and no children of its own.
+        internal void ClearHierarchy()
+        {
+            _children = new List<Transform>();
+            _parent = null;
+        }
 
         public Transform parent { get => _parent; set => SetParent(value); }
         public Transform root => _parent == null ? this : _parent.root;

@@ -64,6 +64,18 @@ namespace UnityEngine.EventSystems
 
         internal override void Awake() => Systems.Add(this);
 
+        public GameObject currentSelectedGameObject { get; private set; }
+
+        public void SetSelectedGameObject(GameObject selected) => currentSelectedGameObject = selected;
+
+        /// <summary>The top-most raycast target under a screen point.</summary>
+        internal GameObject TopAt(Vector2 point)
+        {
+            var hits = new Il2CppSystem.Collections.Generic.List<RaycastResult>();
+            RaycastAll(new PointerEventData(this) { position = point }, hits);
+            return hits.Count > 0 ? hits[0].gameObject : null;
+        }
+
         /// <summary>
         /// Canvases later in sorting order, then later created, lie on top; inside a canvas a later sibling
         /// lies above an earlier one and a child above its parent.

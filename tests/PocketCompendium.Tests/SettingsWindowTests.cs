@@ -28,9 +28,11 @@ public class SettingsWindowTests : ModRun
     }
 
     [Fact]
-    public void TheNavListsLayoutAndAboutAndAClickShowsThePage()
+    public void TheNavListsTheFeaturesLayoutAndAboutAndAClickShowsThePage()
     {
         Press(Key.F8);
+        Assert.Contains("Drop chances", Shown());
+        Click("Layout");
         Assert.Contains("Lock all panels", Shown());
         Click("About");
         Assert.Contains("Report a problem", Shown());
@@ -44,6 +46,7 @@ public class SettingsWindowTests : ModRun
         var panel = new PanelHost(new Core.Settings.SettingsPage("Test", "Test"), "Panel", PanelResize.Reflow,
             Vector2.zero, new Vector2(200f, 100f), Vector2.one, new Vector2(400f, 400f)) { Locked = true };
         Press(Key.F8);
+        Click("Layout");
 
         Click("Lock all panels", Control);
         Assert.True(PanelHost.LockAll());
@@ -98,6 +101,7 @@ public class SettingsWindowTests : ModRun
     public void ASettingChangedInOneRunIsReadInTheNext()
     {
         Press(Key.F8);
+        Click("Layout");
         Click("F10");
         Click("Lock all panels", Control);
         Restart();

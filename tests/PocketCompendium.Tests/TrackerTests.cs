@@ -17,7 +17,7 @@ public class TrackerTests : ModRun
 
     public TrackerTests() : base(mod: false)
     {
-        _mill = Zone("The Old Mill", dungeon: true);
+        _mill = Zone("The Old Mill");
         _ogre = Boss("Ogre", _mill, new Vector2(10f, 20f));
     }
 

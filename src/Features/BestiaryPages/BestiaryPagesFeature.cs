@@ -26,19 +26,19 @@ public sealed class BestiaryPagesFeature : Feature
         SkillsButton = Settings.Toggle(
             "SkillsButton", true, "Skills panel",
             "Shows the monster's skills beside its page, with what each does, its cast time and cooldown. "
-            + "Hover over a skill for its full mechanics.", persist: true);
+            + "Hover over a skill for its full mechanics.");
         DropChances = Settings.Toggle(
             "DropChances", true, "Drop chances",
             "Shows each item's chance to drop when you kill the monster. A Fatecharm in your main "
-            + "inventory raises the chances shown.", persist: true);
+            + "inventory raises the chances shown.");
         UndiscoveredMonsters = Settings.Toggle(
             "UndiscoveredMonsters", true, "Undiscovered monsters",
             "Shows the name, level, zone, stats and lore of monsters you haven't discovered yet, "
-            + "where the game shows ???.", persist: true);
+            + "where the game shows ???.");
         UndiscoveredDrops = Settings.Toggle(
             "UndiscoveredDrops", true, "Undiscovered drops",
             "Lets you hover over drops you haven't found yet for their tooltip, where the game shows "
-            + "only a black silhouette.", persist: true);
+            + "only a black silhouette.");
         _skillsOpen = Settings.Stored<bool>("SkillsWindowOpen", true);
         _instance = this;
     }

@@ -60,7 +60,7 @@ internal static class SkillCardDetails
             Healing(skill, monsterName, paragraphs);
         // A negative per-cast count means one summon per player or mercenary on the aggro list;
         // zero or null writes no paragraph, and other skill types ignore the count.
-        if (effect.summon_count_per_cast is not 0 && effect.skill_type == "summon_monsters")
+        if (effect.summon_count_per_cast is not (null or 0) && effect.skill_type == "summon_monsters")
         {
             string summonedCount = effect.summon_count_per_cast < 0
                 ? $"{SkillText.Number(1.0)} {effect.summoned_monster_name} per player or mercenary on its aggro list"

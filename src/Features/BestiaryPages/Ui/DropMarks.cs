@@ -45,7 +45,7 @@ internal static class DropMarks
 
         var label = Ensure(parent, Chance, () =>
         {
-            var made = HudFactory.Label(Chance, parent, 12f, Theme.Text, Align.Center, bold: true, centered: false);
+            var made = HudFactory.Label(Chance, parent, 12f, Theme.Text, Align.Center, bold: true);
             made.Text.overflowMode = Il2CppTMPro.TextOverflowModes.Overflow;
             made.Text.raycastTarget = false;
             Bottom(made.Rect, 16f);

@@ -62,7 +62,7 @@ namespace PocketCompendium.Features.BestiaryPages.Ui
 
             _current = detail.monster;
             _button.EnsureCreated(journal);
-            _button.Show(GameText.Term("Skills", "Skills"), Color.white);
+            _button.Show(GameText.Term("Skills", "Skills"), Color.white, 0);
 
             // The window was shown but is closed now: switch the open flag off too.
             if (_shown && !_window.IsOpen)

@@ -22,14 +22,15 @@ internal static class WatchButtonController
         // monster the tracker does not know.
         if (monster == null || journal == null || journal.panel == null || !journal.panel.activeSelf
             || journal.currentTab != "Bestiary" || watchlist is null || tracker is null
-            || !tracker.Ready || tracker.Failed || tracker.Find(monster.name) == null)
+            || !tracker.Ready || tracker.Failed || tracker.Find(Catalogue.KeyOf(monster)) == null)
         {
             Hide();
             return;
         }
 
-        // Kept so the click handler toggles the monster last shown.
-        _key = monster.name;
+        // Kept so the click handler toggles the monster last shown. A spawned clone is keyed by the
+        // name it was cloned from, as the tracker keys it.
+        _key = Catalogue.KeyOf(monster);
 
         if (_button == null)
         {
