@@ -19,7 +19,10 @@ public static class Host
     {
         Loader.Boot();
         Loader.LoadScene(1, "World");
-        new GameObject("EventSystem").AddComponent<EventSystem>();
+        var events = new GameObject("EventSystem");
+        events.AddComponent<EventSystem>();
+        events.AddComponent<UnityEngine.InputSystem.UI.InputSystemUIInputModule>();
+        Camera.main = new GameObject("Camera").AddComponent<Camera>();
         new GameObject("NetworkManager").AddComponent<NetworkManagerMMO>();
         NetworkServer.active = true;
         NetworkClient.active = true;
@@ -158,9 +161,44 @@ public static class Host
         monster.deathTime = 60f;
         monster.startPosition = at;
         monster.nameEntity = name;
+        // Clicked on through its collider, on the monsters' layer.
+        go.AddComponent<Collider2D>().layer = 9;
         monster.idZone = ZoneInfo.singleton.fullZones.IndexOf(zone);
         GameManager.singleton.elitesBosses.Add(monster);
         return monster;
+    }
+
+    /// <summary>
+    /// The Sunken Crypt's boss: its lore and stats, two drops (one tied to the crypt's Fatecharm) and
+    /// three skills (a basic attack, a frost nova that stuns, and an aura that enrages it).
+    /// </summary>
+    public static Monster Lich()
+    {
+        var lich = Boss("Lich", Zone("Sunken Crypt"), new Vector2(5f, 5f));
+        lich.lore = "It was a king once.";
+        lich.health.max = 5000;
+        lich.combat.damage = 120;
+        lich.combat.magicDamage = 200;
+        var charm = Item("Crypt Charm");
+        ZoneInfo.zones[1].fatecharm = charm;
+        lich.dropChances.Add(new ItemDropChance { item = Item("Bone Crown"), probability = 0.05f, probabilityFatecharm = 0.5f });
+        lich.dropChances.Add(new ItemDropChance { item = Item("Grave Dust"), probability = 0.5f });
+        var nova = new AreaDamageSkill { name = "Frost Nova", damageType = "Cold" };
+        nova.damage.baseValue = 300;
+        (nova.castTime.baseValue, nova.cooldown.baseValue, nova.castRange.baseValue) = (2f, 30f, 8f);
+        (nova.stunChance.baseValue, nova.stunTime.baseValue) = (0.25f, 2f);
+        lich.skills.skillTemplates = [new TargetDamageSkill { name = "Bolt" }, nova, new PassiveSkill { name = "Dread Aura", enrageBelowHealth = 0.3f }];
+        return lich;
+    }
+
+    public static ScriptableItem Item(string name) => new() { name = name, nameItem = name, image = new Sprite { name = name } };
+
+    /// <summary>The journal open on a monster's bestiary page, as when the player picks it in the list.</summary>
+    public static void Open(Monster monster)
+    {
+        UIJournal.singleton.OpenBestiary();
+        UIBestiaryDetail.singleton.monster = monster;
+        Frames(2);
     }
 
     /// <summary>The game's server kills it: dead, at 0 health, back at the end of its corpse and respawn time.</summary>

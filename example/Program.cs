@@ -5,14 +5,26 @@ using Example;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using Mouse = UnityEngine.InputSystem.Mouse;
 
+var corners = new Vector3[4];
 var game = Path.Combine(Path.GetTempPath(), "PocketCompendiumExample");
 Directory.CreateDirectory(game);
 Environment.CurrentDirectory = game;
 
 Host.Start();
+var lich = Host.Lich();
 Host.Frames(2);
 Show("In the world, before any key");
+
+Host.Open(lich);
+Show("The journal on the Lich, not killed yet: its full page, drops and skills");
+Host.Text("Frost Nova").rectTransform.GetWorldCorners(corners);
+Mouse.current.position.Set(((Vector2)corners[0] + (Vector2)corners[2]) / 2f);
+Host.Frames(2);
+Console.WriteLine($"> hover \"Frost Nova\"\n   tooltip: {Il2Cpp.UIShowToolTip.shown?.Replace("\n", " / ")}");
+Step("Skills");
+Show("The Skills button closes the skills window");
 
 Host.Press(Key.F8);
 Show("F8 opens the settings window");

@@ -99,9 +99,12 @@ namespace Il2Cpp
                 EventSystem.current.SetSelectedGameObject(slots[System.Math.Max(0, selected)].button.gameObject);
         }
 
+        // The list holds a slot for each of the elites and bosses while the journal is open.
         private void Update()
         {
-            if (panel.activeSelf && GameManager.isUsingGamepad) RefreshGamepadNavigation();
+            if (!panel.activeSelf) return;
+            UIUtils.BalancePrefabs(slotPrefab.gameObject, GameManager.singleton.elitesBosses.Count, content);
+            if (GameManager.isUsingGamepad) RefreshGamepadNavigation();
         }
     }
 

@@ -4,55 +4,21 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 using static Example.Host;
+using System.Linq;
 
 namespace PocketCompendium.Tests;
 
 /// <summary>The bestiary pages, on a dungeon boss that the player has not killed yet.</summary>
 public class BestiaryPagesTests : ModRun
 {
+    // Built after the game has started, in the constructor's body.
     private readonly Monster _lich;
-    private readonly ScriptableItem _charm;
 
-    public BestiaryPagesTests()
-    {
-        var crypt = Zone("Sunken Crypt");
-        _charm = Item("Crypt Charm");
-        ZoneInfo.zones[1].fatecharm = _charm;
-        _lich = Boss("Lich", crypt, new Vector2(5f, 5f));
-        _lich.lore = "It was a king once.";
-        _lich.health.max = 5000;
-        _lich.combat.damage = 120;
-        _lich.combat.magicDamage = 200;
-        Drop("Bone Crown", 0.05f, 0.5f);
-        Drop("Grave Dust", 0.5f, 0f);
-        var bolt = ScriptableObject<TargetDamageSkill>("Bolt");
-        var nova = ScriptableObject<AreaDamageSkill>("Frost Nova");
-        nova.damageType = "Cold";
-        nova.damage.baseValue = 300;
-        nova.castTime.baseValue = 2f;
-        nova.cooldown.baseValue = 30f;
-        nova.castRange.baseValue = 8f;
-        nova.stunChance.baseValue = 0.25f;
-        nova.stunTime.baseValue = 2f;
-        var aura = ScriptableObject<PassiveSkill>("Dread Aura");
-        aura.enrageBelowHealth = 0.3f;
-        _lich.skills.skillTemplates = [bolt, nova, aura];
-    }
+    public BestiaryPagesTests() => _lich = Lich();
 
-    private static T ScriptableObject<T>(string name) where T : ScriptableObject, new() => new() { name = name };
+    private static ScriptableItem Charm => ZoneInfo.zones[1].fatecharm;
 
-    private static ScriptableItem Item(string name) => new() { name = name, nameItem = name, image = new Sprite { name = name } };
-
-    private void Drop(string item, float chance, float withCharm) =>
-        _lich.dropChances.Add(new ItemDropChance { item = Item(item), probability = chance, probabilityFatecharm = withCharm });
-
-    // Each page that is to fail is another monster's, since a failed page stays with the game for the process.
-    private void Open(Monster monster = null)
-    {
-        UIJournal.singleton.OpenBestiary();
-        UIBestiaryDetail.singleton.monster = monster ?? _lich;
-        Frames(2);
-    }
+    private void Open(Monster monster = null) => Example.Host.Open(monster ?? _lich);
 
     private static string Chance(int slot) =>
         UIBestiaryDetail.singleton.transform.root.GetComponentsInChildren<Il2CppTMPro.TextMeshProUGUI>(false)
@@ -99,7 +65,7 @@ public class BestiaryPagesTests : ModRun
         // The undiscovered drop has its tooltip all the same.
         Assert.True(UIBestiaryDetail.singleton.loot0.tooltip.enabled);
 
-        Player.localPlayer.inventory.Add(new ItemSlot { item = _charm });
+        Player.localPlayer.inventory.Add(new ItemSlot { item = Charm });
         Frames(1);
         Assert.Equal("50%", Chance(0));
         Assert.Equal(Color.white, charmMark.color);
@@ -108,7 +74,7 @@ public class BestiaryPagesTests : ModRun
     [Fact]
     public void MoreDropsThanFitShrinkTheGridSoAllShow()
     {
-        for (var i = 0; i < 6; i++) Drop("Trinket " + i, 0.1f, 0f);
+        for (var i = 0; i < 6; i++) _lich.dropChances.Add(new ItemDropChance { item = Item("Trinket " + i), probability = 0.1f });
         Open();
         var grid = UIBestiaryDetail.singleton.loot0.transform.parent.GetComponent<UnityEngine.UI.GridLayoutGroup>();
         Assert.Equal(new Vector2(40f, 40f), grid.cellSize);
@@ -156,5 +122,111 @@ public class BestiaryPagesTests : ModRun
         Click("About");
         Click("Report a problem");
         Assert.Contains("- Bestiary pages: System.NullReferenceException", GUIUtility.systemCopyBuffer);
+    }
+}
+
+public class BestiarySkillsAndInputTests : ModRun
+{
+    private Monster _lich;
+
+    public BestiarySkillsAndInputTests() => _lich = Lich();
+
+    private void Open() => Example.Host.Open(_lich);
+
+    private static Vector2 Middle(Component target)
+    {
+        var corners = new Vector3[4];
+        ((RectTransform)target.transform).GetWorldCorners(corners);
+        return ((Vector2)corners[0] + (Vector2)corners[2]) / 2f;
+    }
+
+    [Fact]
+    public void TheSkillsWindowShowsTheSkillsAndTheirMechanicsAndStaysClosedOnceClosed()
+    {
+        Open();
+        // Open at first, unless an earlier game in this process left it closed.
+        if (!Shown().Contains("SKILLS")) Click("Skills");
+        var shown = Shown().ToList();
+        Assert.Contains("Cold 500", shown);
+        Assert.Contains("Stun 25% and enrages", shown);
+        Assert.Contains("2s cast    30s cooldown", shown);
+        Assert.Contains(shown, text => text.StartsWith("Hits everyone within 8 yd for 500 cold damage. 25% chance to stun for 2 s."));
+        Assert.Contains("Bolt: Hits its target for 120 physical damage.", shown);
+
+        Mouse.current.position.Set(Middle(Text("Frost Nova")));
+        Frames(2);
+        Assert.StartsWith("<b>Frost Nova</b>\nHits everyone within 8 yd of", Tooltip);
+        Assert.Contains("Stun: 25% chance for 2 s.", Tooltip);
+
+        Click("Skills");
+        Assert.DoesNotContain("Cold 500", Shown());
+        Restart();
+        _lich = Lich();
+        Open();
+        Assert.Contains("Skills", Shown());
+        Assert.DoesNotContain("Cold 500", Shown());
+    }
+
+    [Fact]
+    public void TheWheelScrollsALongSkillsList()
+    {
+        var passives = Enumerable.Range(0, 14).Select(i => (ScriptableSkill)new PassiveSkill { name = "Aura " + i });
+        _lich.skills.skillTemplates = [.. _lich.skills.skillTemplates, .. passives];
+        Open();
+        if (!Shown().Contains("SKILLS")) Click("Skills");
+        var before = Middle(Text("AT A GLANCE"));
+        Mouse.current.position.Set(Middle(Text("Frost Nova")));
+        Mouse.current.scroll.Set(new Vector2(0f, -1f));
+        Frames(1);
+        Assert.Equal(before.y + 40f, Middle(Text("AT A GLANCE")).y, 1);
+    }
+
+    [Fact]
+    public void AltClickOnAMonsterOpensItsPageAndOnEmptyGroundNothing()
+    {
+        var screen = Camera.main.WorldToScreenPoint(_lich.transform.position);
+        Keyboard.current.leftAltKey.Press();
+        ClickAt(new Vector2(screen.x + 200f, screen.y));
+        Assert.False(UIJournal.singleton.panel.activeSelf);
+        ClickAt(screen);
+        Keyboard.current.leftAltKey.Release();
+        Assert.True(UIJournal.singleton.panel.activeSelf);
+        Assert.Equal(_lich, UIBestiaryDetail.singleton.monster);
+        Assert.Equal("Lich", UIBestiaryDetail.singleton.nameBoss.text);
+    }
+
+    [Fact]
+    public void TheGamepadMovesFromTheListIntoTheLootThePageButtonsAndTheSkills()
+    {
+        GameManager.isUsingGamepad = true;
+        GameManager.gamepadMenu = UIJournal.singleton.panel;
+        try
+        {
+            Open();
+            var system = UnityEngine.EventSystems.EventSystem.current;
+            Assert.True(system.currentSelectedGameObject.transform.IsChildOf(UIJournal.singleton.content));
+            Pad(Gamepad.current.dpad.right);
+            Assert.Equal(UIBestiaryDetail.singleton.loot0.gameObject, system.currentSelectedGameObject);
+            Assert.Equal("Bone Crown", Tooltip);
+            if (!Shown().Contains("SKILLS")) Click("Skills");
+            Pad(Gamepad.current.dpad.down);
+            Assert.Equal("PC_SkillsButton", system.currentSelectedGameObject.name);
+            Pad(Gamepad.current.dpad.right);
+            Assert.StartsWith("<b>Frost Nova</b>", Tooltip);
+            Pad(Gamepad.current.dpad.left);
+            Assert.Equal("PC_SkillsButton", system.currentSelectedGameObject.name);
+        }
+        finally
+        {
+            GameManager.isUsingGamepad = false;
+        }
+    }
+
+    private static void Pad(UnityEngine.InputSystem.Controls.ButtonControl button)
+    {
+        button.Press();
+        Frames(1);
+        button.Release();
+        Frames(1);
     }
 }

@@ -24,11 +24,16 @@ public abstract class ModRun : IDisposable
         Host.Start();
     }
 
-    protected static IEnumerable<string> Shown() => Host.Texts().Select(t => t.VisibleText);
+    // Texts and tooltips as read, with the non-breaking spaces that keep last words together as spaces.
+    protected static IEnumerable<string> Shown() => Host.Texts().Select(t => t.VisibleText.Replace('\u00A0', ' '));
+
+    protected static string Tooltip => Il2Cpp.UIShowToolTip.shown?.Replace('\u00A0', ' ');
 
     public void Dispose()
     {
         Loader.Quit();
+        // Harmony's patches last as long as the process, which here outlives each game's.
+        PocketCompendium.Core.Patching.Harmony.UnpatchAll(PocketCompendium.Core.Patching.Harmony.Id);
         Environment.CurrentDirectory = _home;
         Directory.Delete(Folder, true);
     }
