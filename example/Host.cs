@@ -92,6 +92,13 @@ public static class Host
         (detail.loot0, detail.loot1, detail.loot2, detail.loot3, detail.loot4, detail.loot5) = (slots[0], slots[1], slots[2], slots[3], slots[4], slots[5]);
         (detail.loot6, detail.loot7, detail.loot8, detail.loot9, detail.loot10, detail.loot11) = (slots[6], slots[7], slots[8], slots[9], slots[10], slots[11]);
 
+        var target = canvas.gameObject.AddComponent<UITarget>();
+        UITarget.singleton = target;
+        target.panel = Panel("Target", canvas.transform, new Vector2(0f, 480f), new Vector2(300f, 60f));
+        var caption = Panel("LevelBox", target.panel.transform, new Vector2(100f, 0f), new Vector2(40f, 30f));
+        caption.AddComponent<UnityEngine.UI.Image>().sprite = new Sprite { name = "caption" };
+        target.Level = Text("Level", caption.transform, 0f, 0f);
+
         var quests = canvas.gameObject.AddComponent<UIQuests>();
         UIQuests.singleton = quests;
         quests.panel = Panel("Quests", canvas.transform, new Vector2(300f, 0f), new Vector2(500f, 560f));

@@ -2,12 +2,12 @@
 // loads the mod through the stand-in loader, runs frames with the mouse and keyboard, and prints each text
 // the overlay shows with where it is on screen. It holds no logic of the mod and checks nothing.
 using Example;
+using Il2Cpp;
 using MelonLoader;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Mouse = UnityEngine.InputSystem.Mouse;
 
-var corners = new Vector3[4];
 var game = Path.Combine(Path.GetTempPath(), "PocketCompendiumExample");
 Directory.CreateDirectory(game);
 Environment.CurrentDirectory = game;
@@ -18,13 +18,18 @@ Host.Frames(2);
 Show("In the world, before any key");
 
 Host.Open(lich);
+// The skills window opens as it was left in the last run.
+if (!Host.Texts().Any(t => t.VisibleText == "SKILLS")) Step("Skills");
 Show("The journal on the Lich, not killed yet: its full page, drops and skills");
-Host.Text("Frost Nova").rectTransform.GetWorldCorners(corners);
-Mouse.current.position.Set(((Vector2)corners[0] + (Vector2)corners[2]) / 2f);
-Host.Frames(2);
-Console.WriteLine($"> hover \"Frost Nova\"\n   tooltip: {Il2Cpp.UIShowToolTip.shown?.Replace("\n", " / ")}");
+Hover("Frost Nova", Host.Text("Frost Nova").rectTransform);
 Step("Skills");
 Show("The Skills button closes the skills window");
+
+Player.localPlayer.inventory.Add(new ItemSlot { item = ZoneInfo.zones[1].fatecharm });
+Player.localPlayer.target = lich;
+Host.Frames(2);
+Console.WriteLine("\n== Targeting the Lich with the Crypt Charm in the main inventory");
+Hover("the charm beside the Lich's level", (RectTransform)UITarget.singleton.panel.transform.Find("PC_Fatecharm"));
 
 Host.Press(Key.F8);
 Show("F8 opens the settings window");
@@ -43,6 +48,15 @@ Console.WriteLine($"\nSaved in {Path.Combine(game, "UserData", "MelonPreferences
 Console.WriteLine(File.ReadAllText(Path.Combine("UserData", "MelonPreferences.cfg")));
 
 Loader.Quit();
+
+static void Hover(string what, RectTransform rect)
+{
+    var corners = new Vector3[4];
+    rect.GetWorldCorners(corners);
+    Mouse.current.position.Set(((Vector2)corners[0] + (Vector2)corners[2]) / 2f);
+    Host.Frames(2);
+    Console.WriteLine($"> hover {what}\n   tooltip: {UIShowToolTip.shown?.Replace("\n", " / ")}");
+}
 
 static void Step(string text, float right = 0f)
 {

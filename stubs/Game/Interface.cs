@@ -51,6 +51,21 @@ namespace Il2Cpp
         public bool IsCurrentEntry => UIJournal.singleton.selected == transform.GetSiblingIndex();
     }
 
+    /// <summary>The target frame: shown while the player has a target, with the target's level in a caption box.</summary>
+    public class UITarget : MonoBehaviour
+    {
+        public static UITarget singleton { get; set; }
+        public GameObject panel;
+        public TextMeshProUGUI Level;
+
+        private void Update()
+        {
+            var target = Player.localPlayer != null ? Player.localPlayer.target : null;
+            panel.SetActive(target != null);
+            if (target != null) Level.text = target.level.current.ToString();
+        }
+    }
+
     public class UIMap : MonoBehaviour
     {
         public static UIMap singleton { get; set; }

@@ -40,15 +40,6 @@ public class BestiaryPagesTests : ModRun
 
     private static string Text(Il2CppTMPro.TMP_Text text) => text.text;
 
-    // The feature's on/off switch, at the top of its settings page.
-    private static void ClickHeaderSwitch()
-    {
-        var corners = new Vector3[4];
-        var top = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>().Where(i => i.name == "switch")
-            .OrderByDescending(i => { i.rectTransform.GetWorldCorners(corners); return corners[1].y; }).First();
-        top.rectTransform.GetWorldCorners(corners);
-        ClickAt(((Vector2)corners[0] + (Vector2)corners[2]) / 2f);
-    }
 
     [Fact]
     public void DropsShowTheirChancesTheCharmAndWhatWasFound()

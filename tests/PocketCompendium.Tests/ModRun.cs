@@ -1,5 +1,7 @@
 using Example;
 using MelonLoader;
+using UnityEngine;
+using static Example.Host;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -28,6 +30,16 @@ public abstract class ModRun : IDisposable
     protected static IEnumerable<string> Shown() => Host.Texts().Select(t => t.VisibleText.Replace('\u00A0', ' '));
 
     protected static string Tooltip => Il2Cpp.UIShowToolTip.shown?.Replace('\u00A0', ' ');
+
+    // The feature's on/off switch, at the top of its settings page.
+    protected static void ClickHeaderSwitch()
+    {
+        var corners = new Vector3[4];
+        var top = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>().Where(i => i.name == "switch")
+            .OrderByDescending(i => { i.rectTransform.GetWorldCorners(corners); return corners[1].y; }).First();
+        top.rectTransform.GetWorldCorners(corners);
+        ClickAt(((Vector2)corners[0] + (Vector2)corners[2]) / 2f);
+    }
 
     public void Dispose()
     {
