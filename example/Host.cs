@@ -176,6 +176,24 @@ public static class Host
     }
 
     /// <summary>
+    /// The Old Mill, where the player stands at level 18: an Ogre up 10 yd east, an elite Wolf killed a
+    /// minute ago, and a fabled Owl that comes only at night.
+    /// </summary>
+    public static (Monster Ogre, Monster Wolf, Monster Owl) Mill()
+    {
+        var mill = Zone("The Old Mill");
+        Player.localPlayer.level.current = 18;
+        var ogre = Boss("Ogre", mill, new Vector2(10f, 0f));
+        var wolf = Boss("Wolf", mill, new Vector2(0f, -30f));
+        (wolf.isBoss, wolf.isElite, wolf.level.current) = (false, true, 16);
+        Kill(wolf, NetworkTime.localTime - 60);
+        var owl = Boss("Owl", mill, new Vector2(-40f, 0f));
+        (owl.isBoss, owl.isFabled, owl.level.current) = (false, true, 30);
+        (owl.startSpawnTime, owl.endSpawnTime) = (20, 6);
+        return (ogre, wolf, owl);
+    }
+
+    /// <summary>
     /// The Sunken Crypt's boss: its lore and stats, two drops (one tied to the crypt's Fatecharm) and
     /// three skills (a basic attack, a frost nova that stuns, and an aura that enrages it).
     /// </summary>
@@ -235,6 +253,19 @@ public static class Host
         Mouse.current.position.Set(point);
         Frames(1);
         Mouse.current.leftButton.Press();
+        Frames(1);
+        Mouse.current.leftButton.Release();
+        Frames(1);
+    }
+
+    /// <summary>Presses the left button at one point, moves to another with it held, and lets go.</summary>
+    public static void Drag(Vector2 from, Vector2 to)
+    {
+        Mouse.current.position.Set(from);
+        Frames(1);
+        Mouse.current.leftButton.Press();
+        Frames(1);
+        Mouse.current.position.Set(to);
         Frames(1);
         Mouse.current.leftButton.Release();
         Frames(1);

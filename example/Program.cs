@@ -13,9 +13,11 @@ Directory.CreateDirectory(game);
 Environment.CurrentDirectory = game;
 
 Host.Start();
+Host.Mill();
 var lich = Host.Lich();
-Host.Frames(2);
-Show("In the world, before any key");
+// Half a second of frames: the tracker has made its first passes.
+Host.Frames(40);
+Show("In the world, the boss list of the Old Mill");
 
 Host.Open(lich);
 // The skills window opens as it was left in the last run.

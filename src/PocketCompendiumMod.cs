@@ -5,6 +5,7 @@ using PocketCompendium.Core.Feedback;
 using PocketCompendium.Core.Tracking;
 using PocketCompendium.Core.Ui;
 using PocketCompendium.Features.BestiaryPages;
+using PocketCompendium.Features.BossList;
 using PocketCompendium.Features.Fatecharms;
 
 [assembly: MelonInfo(typeof(PocketCompendium.PocketCompendiumMod), "Pocket Compendium",
@@ -17,7 +18,7 @@ public sealed class PocketCompendiumMod : MelonMod
 {
     public const string Version = "1.0.0";
 
-    private readonly List<Feature> _features = new() { new BestiaryPagesFeature(), new FatecharmsFeature() };
+    private readonly List<Feature> _features = new() { new BossListFeature(), new BestiaryPagesFeature(), new FatecharmsFeature() };
     private SettingsWindow _settings = null!;
 
     /// <summary>The commit the assembly was built from, which the build puts after the version's "+".</summary>

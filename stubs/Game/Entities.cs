@@ -72,6 +72,7 @@ namespace Il2Cpp
         public UnityEngine.Vector2 startPosition;
 
         public string nameEntity;
+        public UnityEngine.Sprite portraitIcon;
         public string lore = "";
         public Combat combat = new();
         public Skills skills = new();

@@ -39,6 +39,12 @@ namespace UnityEngine.UI
     }
 
     public class GraphicRaycaster : EventSystems.UIBehaviour { }
+
+    public class Shadow : EventSystems.UIBehaviour
+    {
+        public Color effectColor { get; set; }
+        public Vector2 effectDistance { get; set; }
+    }
 }
 
 namespace UnityEngine.EventSystems

@@ -34,6 +34,7 @@ public class BestiaryPagesTests : ModRun
              Text(UIBestiaryDetail.singleton.loreBoss)));
 
         Press(Key.F8);
+        Click("Bestiary pages");
         Click("Undiscovered monsters", 182f);
         Assert.Equal("???", UIBestiaryDetail.singleton.nameBoss.text);
     }
@@ -73,6 +74,7 @@ public class BestiaryPagesTests : ModRun
         Assert.Equal(8, Enumerable.Range(0, 8).Count(i => Chance(i) != null));
 
         Press(Key.F8);
+        Click("Bestiary pages");
         ClickHeaderSwitch();
         Assert.Equal(new Vector2(56f, 56f), grid.cellSize);
         Assert.Equal(6, grid.constraintCount);
@@ -96,6 +98,7 @@ public class BestiaryPagesTests : ModRun
     {
         Open();
         Press(Key.F8);
+        Click("Bestiary pages");
         Assert.Contains("Skills", Shown());
         // The header's switch.
         ClickHeaderSwitch();
@@ -201,6 +204,8 @@ public class BestiarySkillsAndInputTests : ModRun
             Assert.Equal("Bone Crown", Tooltip);
             if (!Shown().Contains("SKILLS")) Click("Skills");
             Pad(Gamepad.current.dpad.down);
+            Assert.Equal("PC_WatchButton", system.currentSelectedGameObject.name);
+            Pad(Gamepad.current.dpad.right);
             Assert.Equal("PC_SkillsButton", system.currentSelectedGameObject.name);
             Pad(Gamepad.current.dpad.right);
             Assert.StartsWith("<b>Frost Nova</b>", Tooltip);

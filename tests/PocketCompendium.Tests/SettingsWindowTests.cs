@@ -31,6 +31,8 @@ public class SettingsWindowTests : ModRun
     public void TheNavListsTheFeaturesLayoutAndAboutAndAClickShowsThePage()
     {
         Press(Key.F8);
+        Assert.Contains("Custom levels", Shown());
+        Click("Bestiary pages");
         Assert.Contains("Drop chances", Shown());
         Click("Layout");
         Assert.Contains("Lock all panels", Shown());
@@ -74,7 +76,7 @@ public class SettingsWindowTests : ModRun
         Assert.DoesNotContain("Settings", Shown());
 
         Press(Key.F8);
-        var close = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>().Single(i => i.name == "iconButton");
+        var close = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>().Single(i => i.name == "iconButton" && i.transform.root.name == "PC_Windows");
         var corners = new Vector3[4];
         close.rectTransform.GetWorldCorners(corners);
         ClickAt(((Vector2)corners[0] + (Vector2)corners[2]) / 2f);
@@ -86,14 +88,7 @@ public class SettingsWindowTests : ModRun
     {
         Press(Key.F8);
         var before = Corners(Text("Pocket Compendium")).Low;
-        Mouse.current.position.Set(before + new Vector2(5f, 5f));
-        Frames(1);
-        Mouse.current.leftButton.Press();
-        Frames(1);
-        Mouse.current.position.Set(before + new Vector2(105f, -45f));
-        Frames(1);
-        Mouse.current.leftButton.Release();
-        Frames(1);
+        Drag(before + new Vector2(5f, 5f), before + new Vector2(105f, -45f));
         Assert.Equal(before + new Vector2(100f, -50f), Corners(Text("Pocket Compendium")).Low);
     }
 

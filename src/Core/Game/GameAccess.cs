@@ -29,6 +29,9 @@ public static class GameAccess
     public static Tier? TierOf(Monster monster) =>
         monster.isFabled ? Tier.Fabled : monster.isBoss ? Tier.Boss : monster.isElite ? Tier.Elite : null;
 
+    /// <summary>The monster's portrait from the game's data; null when it has none.</summary>
+    public static Sprite Portrait(Monster monster) => monster != null ? monster.portraitIcon : null;
+
     public static Color TierColor(Tier tier) => tier switch
     {
         Tier.Boss => BossColor,

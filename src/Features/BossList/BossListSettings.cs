@@ -43,7 +43,7 @@ public sealed class BossListSettings
         Sort = page.Choice("Sort", SortOrder.State, "Sort by", "State lists monsters that are up first, then the soonest to spawn. Distance lists the nearest first, Level the lowest.",
             (SortOrder.State, "State"), (SortOrder.Distance, "Distance"), (SortOrder.Level, "Level"));
 
-        Panel = new PanelHost(page, "Panel", PanelResize.Size, new Vector2(-810, 235), new Vector2(304, 520),
+        Panel = new PanelHost(page, "Panel", PanelResize.Reflow, new Vector2(-810, 235), new Vector2(304, 520),
             new Vector2(240, 120), new Vector2(520, 1000));
     }
 

@@ -4,10 +4,13 @@ namespace PocketCompendium.Features.BossList.Model;
 public enum LevelFilter { All, NotTrivial, NearMine, Custom }
 
 /// <summary>
-/// In ListModel.Build, All is the value that skips unwatched entries outside the current zone. The
-/// other values keep every zone.
+/// In ListModel.Build, ThisZone is the value that skips unwatched entries outside the current zone.
+/// AllZones keeps every zone.
 /// </summary>
-public enum ZoneFilter { All, Current, Open, Watched, Cleared }
+public enum ZoneFilter { ThisZone, AllZones }
+
+/// <summary>Rows with names, levels and distances, or compact tiles of portraits and times. Stored by name.</summary>
+public enum ListStyle { List, Compact }
 
 public enum UndiscoveredFilter { Hide, Silhouette, Show }
 
@@ -31,7 +34,7 @@ public sealed class ListFilter
     public int From = 1;
     public int To = 100;
     /// <summary>What the Zones toggle gates: which zones get a group at all.</summary>
-    public ZoneFilter Zones = ZoneFilter.All;
+    public ZoneFilter Zones = ZoneFilter.ThisZone;
     /// <summary>What Discovered picked. Watched bosses are never hidden by it.</summary>
     public UndiscoveredFilter Undiscovered = UndiscoveredFilter.Hide;
     public SortOrder Sort = SortOrder.State;

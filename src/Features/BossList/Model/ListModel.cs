@@ -57,7 +57,7 @@ public static class ListModel
             var current = entry.Zone == currentZone;
             // The Zones toggle gates whole zones: current and watched always get one, and
             // the others only while it shows them.
-            if (!current && filter.Zones == ZoneFilter.All && !entry.Watched) continue;
+            if (!current && filter.Zones == ZoneFilter.ThisZone && !entry.Watched) continue;
 
             // Groups join the list in the order their zones first appear; the sort at the end
             // fixes the order.
@@ -100,7 +100,7 @@ public static class ListModel
 
     /// <summary>What the row count says; other zones count only their watched entries while gated.</summary>
     public static string CountText(ListGroup group, ZoneFilter zones) =>
-        !group.Current && zones == ZoneFilter.All ? $"{group.Watched} watched"
+        !group.Current && zones == ZoneFilter.ThisZone ? $"{group.Watched} watched"
         : group.Rows.Count == group.Total ? group.Rows.Count.ToString()
         : $"{group.Rows.Count} of {group.Total}";
 

@@ -123,7 +123,7 @@ internal sealed class RowView
         HudFactory.TopLeft(_hoverBar, 0, 0, 2, Height);
 
         var tierColour = GameAccess.TierColor(monster.Tier);
-        _portrait.Set(GameAccess.Portrait(monster.Definition), tierColour, spawned: !state.IsUp,
+        _portrait.Set(GameAccess.Portrait(monster.Definition), tierColour, down: !state.IsUp,
             StateText.Remaining(in state, monster.Rules, data.Now), watched, data.Silhouette);
 
         // The arrow points at the boss, with a dark circle behind it.

@@ -85,7 +85,7 @@ internal sealed class TileView
         var monster = data.Monster;
         var state = monster.State;
         _portrait.Set(GameAccess.Portrait(monster.Definition), GameAccess.TierColor(monster.Tier),
-            spawned: !state.IsUp, StateText.Remaining(in state, monster.Rules, data.Now), watched, data.Silhouette);
+            down: !state.IsUp, StateText.Remaining(in state, monster.Rules, data.Now), watched, data.Silhouette);
 
         var look = StateLook.Of(in state, monster.Rules.NightWindow,
             monster.AltarItem != null ? monster.AltarItem.image : null);
