@@ -212,8 +212,21 @@ public static class Host
         nova.damage.baseValue = 300;
         (nova.castTime.baseValue, nova.cooldown.baseValue, nova.castRange.baseValue) = (2f, 30f, 8f);
         (nova.stunChance.baseValue, nova.stunTime.baseValue) = (0.25f, 2f);
-        lich.skills.skillTemplates = [new TargetDamageSkill { name = "Bolt" }, nova, new PassiveSkill { name = "Dread Aura", enrageBelowHealth = 0.3f }];
+        var drain = new TargetDamageSkill { name = "Soul Drain", damageType = "Magic" };
+        (drain.castTime.baseValue, drain.cooldown.baseValue, drain.castRange.baseValue) = (1f, 12f, 6f);
+        lich.skills.skillTemplates = [new TargetDamageSkill { name = "Bolt" }, nova, drain, new PassiveSkill { name = "Dread Aura", enrageBelowHealth = 0.3f }];
+        foreach (var _ in lich.skills.skillTemplates) lich.skills.skills.Add(new Skill { level = 1 });
         return lich;
+    }
+
+    /// <summary>The server has the monster start a skill at its target: the cast, then the cooldown.</summary>
+    public static void Cast(Monster monster, int index)
+    {
+        var skill = monster.skills.skills[index];
+        var template = monster.skills.skillTemplates[index];
+        skill.castTimeEnd = NetworkTime.localTime + template.castTime.Get(skill.level);
+        skill.cooldownEnd = skill.castTimeEnd + template.cooldown.Get(skill.level);
+        monster.skills.skills[index] = skill;
     }
 
     public static ScriptableItem Item(string name) => new() { name = name, nameItem = name, image = new Sprite { name = name } };

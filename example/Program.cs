@@ -33,6 +33,15 @@ Host.Frames(2);
 Console.WriteLine("\n== Targeting the Lich with the Crypt Charm in the main inventory");
 Hover("the charm beside the Lich's level", (RectTransform)UITarget.singleton.panel.transform.Find("PC_Fatecharm"));
 
+// The player hits the Lich, which answers with its Frost Nova.
+Player.localPlayer.lastCombatTime = Il2CppMirror.NetworkTime.localTime;
+lich.target = Player.localPlayer;
+Host.Cast(lich, 1);
+Host.Frames(15);
+Show("The fight: the boss skills panel, top right, with the Frost Nova winding up");
+Host.Frames(60);
+Show("A second later");
+
 Host.Press(Key.F8);
 Show("F8 opens the settings window");
 

@@ -6,6 +6,7 @@ using PocketCompendium.Core.Tracking;
 using PocketCompendium.Core.Ui;
 using PocketCompendium.Features.BestiaryPages;
 using PocketCompendium.Features.BossList;
+using PocketCompendium.Features.BossSkills;
 using PocketCompendium.Features.Fatecharms;
 
 [assembly: MelonInfo(typeof(PocketCompendium.PocketCompendiumMod), "Pocket Compendium",
@@ -18,7 +19,10 @@ public sealed class PocketCompendiumMod : MelonMod
 {
     public const string Version = "1.0.0";
 
-    private readonly List<Feature> _features = new() { new BossListFeature(), new BestiaryPagesFeature(), new FatecharmsFeature() };
+    private readonly List<Feature> _features = new()
+    {
+        new BossListFeature(), new BossSkillsFeature(), new BestiaryPagesFeature(), new FatecharmsFeature(),
+    };
     private SettingsWindow _settings = null!;
 
     /// <summary>The commit the assembly was built from, which the build puts after the version's "+".</summary>

@@ -18,7 +18,13 @@ namespace Il2Cpp
         public int magicResist;
     }
 
-    public struct Skill { public int level; }
+    /// <summary>A monster's skill: its level, and when its cast and its cooldown end on the server clock.</summary>
+    public struct Skill
+    {
+        public int level;
+        public double castTimeEnd;
+        public double cooldownEnd;
+    }
 
     public class Skills
     {
@@ -47,6 +53,9 @@ namespace Il2Cpp
         public string state = "IDLE";
         public int idZone;
         public double lastCombatTime;
+        // Stunned until then, on the server clock; a stunned entity casts nothing.
+        public double stunTimeEnd;
+        public Entity target;
         public List<Entity> aggroList = new();
     }
 
@@ -86,7 +95,7 @@ namespace Il2Cpp
     {
         public static Player localPlayer { get; set; }
         public Dictionary<string, int> bossesKilled = new();
-        public Entity target;
+        public Pet NetworkactivePet;
         public List<ItemSlot> inventory = new();
         public List<ItemSlot> backpack = new();
         // The items this player has found, by name; the bestiary shows the others as silhouettes.
@@ -111,6 +120,8 @@ namespace Il2Cpp
             InvokeUserCode_TargetRpcImportantMessage__String__Color__Boolean(this, new NetworkReader(writer.ToArray()), null);
         }
     }
+
+    public class Pet : Entity { }
 
     public class PlayerChat : NetworkBehaviour
     {

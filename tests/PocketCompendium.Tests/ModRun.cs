@@ -31,6 +31,13 @@ public abstract class ModRun : IDisposable
 
     protected static string Tooltip => Il2Cpp.UIShowToolTip.shown?.Replace('\u00A0', ' ');
 
+    /// <summary>Clicks a text of the settings window, where the same text may show elsewhere too.</summary>
+    protected static void ClickSetting(string text)
+    {
+        var label = Texts().First(t => t.VisibleText == text && t.transform.root.name == "PC_Windows");
+        ClickAt((Corners(label).Low + Corners(label).High) / 2f);
+    }
+
     // The feature's on/off switch, at the top of its settings page.
     protected static void ClickHeaderSwitch()
     {
