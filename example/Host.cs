@@ -99,6 +99,19 @@ public static class Host
         caption.AddComponent<UnityEngine.UI.Image>().sprite = new Sprite { name = "caption" };
         target.Level = Text("Level", caption.transform, 0f, 0f);
 
+        // The map, closed: a 400 by 400 image drawn by a camera that sees 4 pixels to the world unit.
+        var map = canvas.gameObject.AddComponent<UIMap>();
+        UIMap.singleton = map;
+        map.MainCamera = Camera.main;
+        map.panel = Panel("Map", canvas.transform, new Vector2(500f, 0f), new Vector2(400f, 400f));
+        map.panel.SetActive(false);
+        map.localMap = Panel("LocalMap", map.panel.transform, Vector2.zero, new Vector2(400f, 400f)).AddComponent<UnityEngine.UI.RawImage>();
+        var tracking = canvas.gameObject.AddComponent<UIQuestTracking>();
+        UIQuestTracking.singleton = tracking;
+        tracking.mapCamera = new GameObject("MapCamera").AddComponent<Camera>();
+        tracking.mapCamera.pixelsPerUnit = 4f;
+        tracking.mapCamera.targetSize = new Vector2(400f, 400f);
+
         var quests = canvas.gameObject.AddComponent<UIQuests>();
         UIQuests.singleton = quests;
         quests.panel = Panel("Quests", canvas.transform, new Vector2(300f, 0f), new Vector2(500f, 560f));

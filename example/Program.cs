@@ -17,7 +17,12 @@ Host.Mill();
 var lich = Host.Lich();
 // Half a second of frames: the tracker has made its first passes.
 Host.Frames(40);
-Show("In the world, the boss list of the Old Mill");
+Show("In the world: the boss list of the Old Mill, and an arrow at the edge to the Owl, up off screen");
+
+UIMap.singleton.panel.SetActive(true);
+Host.Frames(2);
+Show("The map open: a pin on each monster of the Old Mill, the Wolf's with its respawn time");
+UIMap.singleton.panel.SetActive(false);
 
 Host.Open(lich);
 // The skills window opens as it was left in the last run.

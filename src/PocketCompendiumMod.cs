@@ -8,6 +8,8 @@ using PocketCompendium.Features.BestiaryPages;
 using PocketCompendium.Features.BossList;
 using PocketCompendium.Features.BossSkills;
 using PocketCompendium.Features.Fatecharms;
+using PocketCompendium.Features.MapPins;
+using PocketCompendium.Features.WorldMarkers;
 
 [assembly: MelonInfo(typeof(PocketCompendium.PocketCompendiumMod), "Pocket Compendium",
     PocketCompendium.PocketCompendiumMod.Version, "VelneTix")]
@@ -22,6 +24,7 @@ public sealed class PocketCompendiumMod : MelonMod
     private readonly List<Feature> _features = new()
     {
         new BossListFeature(), new BossSkillsFeature(), new BestiaryPagesFeature(), new FatecharmsFeature(),
+        new MapPinsFeature(), new WorldMarkersFeature(),
     };
     private SettingsWindow _settings = null!;
 

@@ -66,10 +66,20 @@ namespace Il2Cpp
         }
     }
 
+    /// <summary>The local map: a panel with the map image, and the camera the world is seen through.</summary>
     public class UIMap : MonoBehaviour
     {
         public static UIMap singleton { get; set; }
+        public GameObject panel;
+        public RawImage localMap;
         public Camera MainCamera;
+    }
+
+    /// <summary>The quest tracker, whose camera draws the map around the player.</summary>
+    public class UIQuestTracking : MonoBehaviour
+    {
+        public static UIQuestTracking singleton { get; set; }
+        public Camera mapCamera;
     }
 
     public class UIQuests : MonoBehaviour

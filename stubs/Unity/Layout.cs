@@ -127,5 +127,12 @@ namespace UnityEngine
             var high = rect.ToScreen(r.max);
             return screenPoint.x >= low.x && screenPoint.x <= high.x && screenPoint.y >= low.y && screenPoint.y <= high.y;
         }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam,
+            out Vector2 localPoint)
+        {
+            localPoint = (screenPoint - rect.ToScreen(Vector2.zero)) / rect.ScreenScale;
+            return true;
+        }
     }
 }

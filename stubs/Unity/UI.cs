@@ -31,6 +31,11 @@ namespace UnityEngine.UI
         public bool fillClockwise { get; set; } = true;
     }
 
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture { get; set; }
+    }
+
     public class RectMask2D : EventSystems.UIBehaviour { }
 
     public class Mask : EventSystems.UIBehaviour

@@ -20,11 +20,19 @@ namespace UnityEngine
     {
         public static Camera main { get; set; }
         public float pixelsPerUnit = 32f;
+        // What it draws into, in pixels: the screen, or a texture such as the map's.
+        public Vector2 targetSize = new(Screen.width, Screen.height);
 
         public Vector3 ScreenToWorldPoint(Vector3 screen) => new(
             transform.position.x + (screen.x - Screen.width / 2f) / pixelsPerUnit,
             transform.position.y + (screen.y - Screen.height / 2f) / pixelsPerUnit,
             screen.z);
+
+        /// <summary>Where the point falls in the camera's view, 0 to 1 across each axis.</summary>
+        public Vector3 WorldToViewportPoint(Vector3 world) => new(
+            0.5f + (world.x - transform.position.x) * pixelsPerUnit / targetSize.x,
+            0.5f + (world.y - transform.position.y) * pixelsPerUnit / targetSize.y,
+            0f);
 
         public Vector3 WorldToScreenPoint(Vector3 world) => new(
             Screen.width / 2f + (world.x - transform.position.x) * pixelsPerUnit,

@@ -20,7 +20,7 @@ internal static class MonsterTooltip
   private const string SectionGap = "\n<size=50%> </size>";
 
   public static string Build(TrackedMonster monster, double now, bool named, bool watched,
-    float? distance, Vector2 direction)
+    float? distance = null, Vector2 direction = default)
   {
     TrackedState state = monster.State;
     SpawnRules rules = monster.Rules;

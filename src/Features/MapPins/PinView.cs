@@ -72,13 +72,13 @@ namespace PocketCompendium.Features.MapPins
             var state = monster.State;
             bool discovered = MonsterTooltip.Discovered(monster.Key);
 
-            _portrait.Set(GameAccess.Portrait(monster.Definition), GameAccess.TierColor(monster.Tier), locked: !state.IsUp, unknown: !discovered,
-                text: StateText.Remaining(in state, monster.Rules, now));
+            _portrait.Set(GameAccess.Portrait(monster.Definition), GameAccess.TierColor(monster.Tier), down: !state.IsUp, silhouette: !discovered,
+                sweep: StateText.Remaining(in state, monster.Rules, now));
             _portrait.SetGlow(state.IsUp);
 
-            // The tag only shows for a monster that is down and has a timer to show; RecentlyDied
-            // and Despawned get none.
-            bool showTime = !state.IsUp && state.State is not (SpawnState.RecentlyDied or SpawnState.Despawned);
+            // The tag only shows for a monster that is down and has a timer to show; Seen and
+            // NotSeen get none.
+            bool showTime = !state.IsUp && state.State is not (SpawnState.Seen or SpawnState.NotSeen);
             _tag.gameObject.SetActive(showTime);
             if (showTime)
             {

@@ -143,7 +143,7 @@ public sealed class WorldMarkersFeature : Feature
         }
     }
 
-    private static bool HasMarker(SpawnState state) => state is SpawnState.Dead or SpawnState.Download or SpawnState.Preload or SpawnState.Window or SpawnState.Reset or SpawnState.Respawn or SpawnState.Until;
+    private static bool HasMarker(SpawnState state) => state is SpawnState.Respawns or SpawnState.Estimated or SpawnState.Chance or SpawnState.Window or SpawnState.Due or SpawnState.Guards or SpawnState.Altar;
 
     private void ShowMarker(TrackedMonster monster, Camera camera, double now, Vector2 screen, int version)
     {
@@ -182,7 +182,7 @@ public sealed class WorldMarkersFeature : Feature
         float confidence = StateText.Remaining(state, monster.Rules, now);
 
         // Only these states get a pie, and the others pass null.
-        bool shrinking = state.State is SpawnState.Window or SpawnState.Reset or SpawnState.Respawn;
+        bool shrinking = state.State is SpawnState.Window or SpawnState.Respawns or SpawnState.Estimated or SpawnState.Chance;
 
         // A boss that has not been met reads only as a place.
         views.Marker.Set(
