@@ -18,6 +18,8 @@ public class MapAndMarkerTests : ModRun
     public MapAndMarkerTests()
     {
         (_ogre, _wolf, _owl) = Mill();
+        // Up at any hour, whatever the game's clock reads by now.
+        (_owl.startSpawnTime, _owl.endSpawnTime) = (0, 0);
         Frames(40);
     }
 

@@ -3,37 +3,46 @@ using UnityEngine;
 
 namespace PocketCompendium.Features.WorldMarkers;
 
-/// <summary>A down monster's spawn point: its round portrait with the pie, its name and its state below.</summary>
-internal sealed class SpawnMarkerView
+/// <summary>One mark on the markers layer, centred on the point it marks, with a round portrait.</summary>
+internal abstract class MarkerView
 {
-    private const float Size = 36f;
-
-    private readonly RoundPortraitView _portrait;
-    private readonly Label _name;
-    private readonly Label _value;
-
-    public SpawnMarkerView(RectTransform parent)
+    protected MarkerView(RectTransform parent, string name, float size, float ring)
     {
-        Rect = HudFactory.Rect("PC_SpawnMarker", parent).GetComponent<RectTransform>();
-        Rect.sizeDelta = new Vector2(Size, Size);
-        _portrait = new RoundPortraitView(Rect, Size, 2f, 3f);
-        _name = Caption(Rect, "name", -Size / 2f - 6f, 12f);
-        _value = Caption(Rect, "value", -Size / 2f - 22f, 12f);
+        Rect = HudFactory.Rect(name, parent).GetComponent<RectTransform>();
+        Rect.sizeDelta = new Vector2(size, size);
+        Portrait = new RoundPortraitView(Rect, size, 2f, ring);
     }
 
     public RectTransform Rect { get; }
 
+    protected RoundPortraitView Portrait { get; }
+
     public void SetActive(bool active)
     {
         if (Rect.gameObject.activeSelf != active) Rect.gameObject.SetActive(active);
+    }
+}
+
+/// <summary>A down monster's spawn point: its round portrait with the pie, its name and its state below.</summary>
+internal sealed class SpawnMarkerView : MarkerView
+{
+    private const float Size = 36f;
+
+    private readonly Label _name;
+    private readonly Label _value;
+
+    public SpawnMarkerView(RectTransform parent) : base(parent, "PC_SpawnMarker", Size, 3f)
+    {
+        _name = Caption(Rect, "name", -Size / 2f - 6f, 12f);
+        _value = Caption(Rect, "value", -Size / 2f - 22f, 12f);
     }
 
     /// <summary>A null pie hides the ring.</summary>
     public void Set(Sprite? portrait, Color tint, Color nameColor, string name, string value, Color valueColor, float? pie,
         bool unknown = false)
     {
-        _portrait.Set(portrait, tint, true, unknown);
-        _portrait.SetProgress(pie);
+        Portrait.Set(portrait, tint, true, unknown);
+        Portrait.SetProgress(pie);
         _name.LocalizedValue = name;
         _name.Color = unknown ? Theme.Dim : nameColor;
         _value.Value = value;
@@ -58,31 +67,20 @@ internal sealed class SpawnMarkerView
 /// An up monster off screen: an arrow at the edge pointing its way, its portrait, and its name and
 /// distance on the side toward the screen.
 /// </summary>
-internal sealed class EdgeArrowView
+internal sealed class EdgeArrowView : MarkerView
 {
     private const float Size = 30f;
 
     private readonly RectTransform _arrow;
-    private readonly RoundPortraitView _portrait;
     private readonly Label _name;
     private readonly Label _text;
 
-    public EdgeArrowView(RectTransform parent)
+    public EdgeArrowView(RectTransform parent) : base(parent, "PC_EdgeArrow", Size, 0f)
     {
-        Rect = HudFactory.Rect("PC_EdgeArrow", parent).GetComponent<RectTransform>();
-        Rect.sizeDelta = new Vector2(Size, Size);
         _arrow = HudFactory.Tinted("arrow", Rect, Icons.Arrow, Theme.Ready).rectTransform;
         _arrow.sizeDelta = new Vector2(16f, 16f);
-        _portrait = new RoundPortraitView(Rect, Size, 2f, 0f);
         _name = SpawnMarkerView.Caption(Rect, "name", 8f, 12f);
         _text = SpawnMarkerView.Caption(Rect, "distance", -8f, 11f);
-    }
-
-    public RectTransform Rect { get; }
-
-    public void SetActive(bool active)
-    {
-        if (Rect.gameObject.activeSelf != active) Rect.gameObject.SetActive(active);
     }
 
     /// <summary>
@@ -106,7 +104,7 @@ internal sealed class EdgeArrowView
 
     public void Show(Sprite? portrait, Color tint, Color nameColor, string name, string text, bool unknown = false)
     {
-        _portrait.Set(portrait, tint, false, unknown);
+        Portrait.Set(portrait, tint, false, unknown);
         _name.LocalizedValue = name;
         _name.Color = unknown ? Theme.Dim : nameColor;
         _text.Value = text;
