@@ -27,7 +27,9 @@ public static class Host
         NetworkServer.active = true;
         NetworkClient.active = true;
         Player.localPlayer = new GameObject("Player").AddComponent<Player>();
-        Player.localPlayer.gameObject.AddComponent<PlayerChat>();
+        Player.localPlayer.chat = Player.localPlayer.gameObject.AddComponent<PlayerChat>();
+        Player.onlinePlayers.Clear();
+        Player.onlinePlayers["Player"] = Player.localPlayer;
         GameManager.singleton = new GameObject("GameManager").AddComponent<GameManager>();
         ZoneInfo.singleton = new GameObject("ZoneInfo").AddComponent<ZoneInfo>();
         ZoneInfo.zones = new();

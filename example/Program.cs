@@ -8,9 +8,17 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Mouse = UnityEngine.InputSystem.Mouse;
 
-var game = Path.Combine(Path.GetTempPath(), "PocketCompendiumExample");
+// "host PORT" hosts the world at 127.0.0.1:PORT for a player who joins; "join PORT" joins it. Each run
+// has a game folder of its own.
+var mode = args.Length == 2 ? args[0] : "alone";
+var game = Path.Combine(Path.GetTempPath(), "PocketCompendiumExample", mode);
 Directory.CreateDirectory(game);
 Environment.CurrentDirectory = game;
+if (mode != "alone")
+{
+    Online(mode, int.Parse(args[1]));
+    return;
+}
 
 Host.Start();
 Host.Mill();
@@ -64,6 +72,38 @@ Console.WriteLine($"\nSaved in {Path.Combine(game, "UserData", "MelonPreferences
 Console.WriteLine(File.ReadAllText(Path.Combine("UserData", "MelonPreferences.cfg")));
 
 Loader.Quit();
+
+// Hosting: the world runs in real time until a player has joined and left, two minutes at most. Joining:
+// the player stays ten seconds, then leaves.
+static void Online(string mode, int port)
+{
+    Host.Start();
+    Host.Mill();
+    Host.Lich();
+    if (mode == "host") Il2CppMirror.Link.Listen(port);
+    else
+    {
+        Host.Join("127.0.0.1:" + port);
+        Il2CppMirror.Link.Connect(port);
+    }
+    Console.WriteLine(mode == "host" ? $"Hosting at 127.0.0.1:{port}" : $"Joined 127.0.0.1:{port}");
+    var joined = false;
+    for (var frame = 0; frame < 60 * 120 && (mode == "host" || frame < 60 * 10); frame++)
+    {
+        Host.Frames(1);
+        Thread.Sleep(15);
+        if (frame == 60 * 3) Show(mode == "host" ? "The host's view" : "The joined player's view, with the host's times");
+        if (Player.onlinePlayers.Count > 1) joined = true;
+        else if (joined) break;
+    }
+    Il2CppMirror.Link.Close();
+    if (mode == "join")
+    {
+        Host.Frames(40);
+        Show("Gone from the host's world: the player's own estimates again");
+    }
+    Loader.Quit();
+}
 
 static void Hover(string what, RectTransform rect)
 {

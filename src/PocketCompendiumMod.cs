@@ -9,6 +9,7 @@ using PocketCompendium.Features.BossList;
 using PocketCompendium.Features.BossSkills;
 using PocketCompendium.Features.Fatecharms;
 using PocketCompendium.Features.MapPins;
+using PocketCompendium.Features.Sharing;
 using PocketCompendium.Features.WorldMarkers;
 
 [assembly: MelonInfo(typeof(PocketCompendium.PocketCompendiumMod), "Pocket Compendium",
@@ -24,7 +25,7 @@ public sealed class PocketCompendiumMod : MelonMod
     private readonly List<Feature> _features = new()
     {
         new BossListFeature(), new BossSkillsFeature(), new BestiaryPagesFeature(), new FatecharmsFeature(),
-        new MapPinsFeature(), new WorldMarkersFeature(),
+        new MapPinsFeature(), new WorldMarkersFeature(), new SharingFeature(),
     };
     private SettingsWindow _settings = null!;
 

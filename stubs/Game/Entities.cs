@@ -94,6 +94,9 @@ namespace Il2Cpp
     public class Player : Entity
     {
         public static Player localPlayer { get; set; }
+        // Every player in the world, the local one included, by name.
+        public static Dictionary<string, Player> onlinePlayers { get; } = new();
+        public PlayerChat chat;
         public Dictionary<string, int> bossesKilled = new();
         public Pet NetworkactivePet;
         public List<ItemSlot> inventory = new();

@@ -48,3 +48,10 @@ namespace Il2CppInterop.Runtime.Injection
     /// <summary>Registers managed classes with Il2Cpp; nothing needs it here.</summary>
     public static class ClassInjector { }
 }
+
+namespace Il2CppInterop.Runtime.Attributes
+{
+    /// <summary>Keeps a managed member out of Il2Cpp's sight; nothing needs it here.</summary>
+    [System.AttributeUsage(System.AttributeTargets.All)]
+    public sealed class HideFromIl2CppAttribute : System.Attribute { }
+}

@@ -16,3 +16,8 @@ namespace Il2CppSystem.Collections.Generic
 
     public class Dictionary<TKey, TValue> : System.Collections.Generic.Dictionary<TKey, TValue> { }
 }
+
+namespace Il2CppSystem.Reflection
+{
+    public class MethodInfo : Object { }
+}

@@ -103,8 +103,7 @@ namespace MelonLoader
             UnityEngine.Time.time += deltaTime;
             UnityEngine.Time.unscaledTime += deltaTime;
             foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>())
-                if (behaviour.enabled && behaviour.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public
-                        | BindingFlags.NonPublic, Type.EmptyTypes) is { } update)
+                if (behaviour.enabled && UpdateOf(behaviour.GetType()) is { } update)
                 {
                     // Unity logs what an Update throws and goes on with the frame.
                     try { update.Invoke(behaviour, null); }
@@ -113,6 +112,16 @@ namespace MelonLoader
             Call(m => m.OnUpdate());
             foreach (var grid in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.GridLayoutGroup>()) grid.Layout();
             UnityEngine.InputSystem.InputSystem.EndFrame();
+        }
+
+        // The nearest Update a behaviour's class or its bases declare, as Unity finds it.
+        private static MethodInfo UpdateOf(Type type)
+        {
+            for (; type != null; type = type.BaseType)
+                if (type.GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic
+                        | BindingFlags.DeclaredOnly, Type.EmptyTypes) is { } update)
+                    return update;
+            return null;
         }
 
         public static void LoadScene(int buildIndex, string name)

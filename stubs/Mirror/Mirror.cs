@@ -14,6 +14,7 @@ namespace Il2CppMirror
     public static class NetworkClient
     {
         public static bool active { get; set; }
+        public static bool isConnected => Link.Connected;
     }
 
     /// <summary>The local clock, in seconds; the game's server time is read against it.</summary>
@@ -22,7 +23,10 @@ namespace Il2CppMirror
         public static double localTime => UnityEngine.Time.unscaledTime;
     }
 
-    public class NetworkConnection { }
+    public class NetworkConnection
+    {
+        public int connectionId { get; internal set; }
+    }
 
     public class NetworkConnectionToClient : NetworkConnection { }
 
@@ -30,13 +34,25 @@ namespace Il2CppMirror
     {
         public uint netId { get; set; }
         public NetworkConnectionToClient connectionToClient { get; set; }
+
+        /// <summary>The server calls a target RPC on this behaviour's twin on one client.</summary>
+        public void SendTargetRPCInternal(NetworkConnection conn, string functionFullName, int functionHashCode,
+            NetworkWriter writer, int channelId) =>
+            Link.Send(conn.connectionId, functionHashCode, writer.ToArray());
+
+        /// <summary>The client calls a command on this behaviour's twin on the server.</summary>
+        public void SendCommandInternal(string functionFullName, int functionHashCode, NetworkWriter writer, int channelId,
+            bool requiresAuthority) =>
+            Link.Send(0, functionHashCode, writer.ToArray());
     }
 
+    /// <summary>Each frame, the manager takes in what arrived over the link.</summary>
     public class NetworkManager : UnityEngine.MonoBehaviour
     {
         public static NetworkManager singleton { get; private set; }
         public string networkAddress { get; set; } = "localhost";
         internal override void Awake() => singleton = this;
+        private void Update() => Link.Receive();
     }
 
     public class NetworkWriter
@@ -44,6 +60,28 @@ namespace Il2CppMirror
         private readonly List<byte> _bytes = new();
         internal void Write(byte[] bytes) => _bytes.AddRange(bytes);
         public byte[] ToArray() => _bytes.ToArray();
+    }
+
+    public class NetworkWriterPooled : NetworkWriter { }
+
+    public static class NetworkWriterPool
+    {
+        public static NetworkWriterPooled Get() => new();
+        public static void Return(NetworkWriterPooled writer) { }
+    }
+
+    public static class Extensions
+    {
+        /// <summary>A hash of the text that is the same in every run (FNV-1a over its characters).</summary>
+        public static int GetStableHashCode(this string text)
+        {
+            unchecked
+            {
+                var hash = 2166136261u;
+                foreach (var c in text) hash = (hash ^ c) * 16777619u;
+                return (int)hash;
+            }
+        }
     }
 
     public class NetworkReader
