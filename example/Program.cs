@@ -80,7 +80,12 @@ static void Online(string mode, int port)
     Host.Start();
     Host.Mill();
     Host.Lich();
-    if (mode == "host") Il2CppMirror.Link.Listen(port);
+    if (mode == "host")
+    {
+        // The saved game mode says the world is hosted for others, not played alone.
+        PlayerPrefs.SetInt("gameMode", 1);
+        Il2CppMirror.Link.Listen(port);
+    }
     else
     {
         Host.Join("127.0.0.1:" + port);

@@ -11,7 +11,6 @@ namespace UnityEngine
         public static Vector2 one => new(1f, 1f);
         public float sqrMagnitude => x * x + y * y;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
-        public Vector2 normalized => magnitude > 1e-5f ? this / magnitude : zero;
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
@@ -33,7 +32,6 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0f) { }
         public static Vector3 zero => new(0f, 0f, 0f);
         public static Vector3 one => new(1f, 1f, 1f);
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
@@ -110,8 +108,6 @@ namespace UnityEngine
         public Vector2 min => new(x, y);
         public Vector2 max => new(xMax, yMax);
         public Vector2 size => new(width, height);
-        public Vector2 center => new(x + width / 2f, y + height / 2f);
-        public bool Contains(Vector2 point) => point.x >= x && point.x <= xMax && point.y >= y && point.y <= yMax;
     }
 
     public static class Mathf
@@ -119,7 +115,6 @@ namespace UnityEngine
         public const float Deg2Rad = MathF.PI / 180f;
         public const float Rad2Deg = 180f / MathF.PI;
         public static float Abs(float f) => MathF.Abs(f);
-        public static int Abs(int i) => Math.Abs(i);
         public static bool Approximately(float a, float b) =>
             MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), float.Epsilon * 8f);
         public static float Atan2(float y, float x) => MathF.Atan2(y, x);

@@ -178,6 +178,11 @@ public class BestiarySkillsAndInputTests : ModRun
     [Fact]
     public void AltClickOnAMonsterOpensItsPageAndOnEmptyGroundNothing()
     {
+        // A second Lich, spawned by the game as a clone of the first.
+        var clone = UnityEngine.Object.Instantiate(_lich.gameObject, Zone("Sunken Crypt").transform);
+        clone.name = "Lich(Clone)";
+        clone.transform.position = new Vector3(-5f, -5f, 0f);
+        Frames(40);
         var screen = Camera.main.WorldToScreenPoint(_lich.transform.position);
         Keyboard.current.leftAltKey.Press();
         ClickAt(new Vector2(screen.x + 200f, screen.y));
@@ -187,6 +192,14 @@ public class BestiarySkillsAndInputTests : ModRun
         Assert.True(UIJournal.singleton.panel.activeSelf);
         Assert.Equal(_lich, UIBestiaryDetail.singleton.monster);
         Assert.Equal("Lich", UIBestiaryDetail.singleton.nameBoss.text);
+
+        // The clone's page has the Watch button of the monster it was cloned from.
+        Keyboard.current.leftAltKey.Press();
+        ClickAt(Camera.main.WorldToScreenPoint(clone.transform.position));
+        Keyboard.current.leftAltKey.Release();
+        Assert.Equal(clone.GetComponent<Monster>(), UIBestiaryDetail.singleton.monster);
+        Click("Watch");
+        Assert.True(PocketCompendium.Core.Tracking.Watchlist.Current.Contains("Lich"));
     }
 
     [Fact]

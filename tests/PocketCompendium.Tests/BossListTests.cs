@@ -34,7 +34,7 @@ public class BossListTests : ModRun
         Click("Boss list");
         var footer = Host.Corners(Host.Text("Done")).High.y + 20f;
         Mouse.current.position.Set(new Vector2(Screen.width / 2f, Screen.height / 2f));
-        while (Host.Corners(Host.Text(label)).Low.y < footer)
+        for (var notches = 0; notches < 20 && Host.Corners(Host.Text(label)).Low.y < footer; notches++)
         {
             Mouse.current.scroll.Set(new Vector2(0f, -1f));
             Frames(1);

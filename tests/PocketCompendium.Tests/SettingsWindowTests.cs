@@ -107,3 +107,20 @@ public class SettingsWindowTests : ModRun
         Assert.Contains("LockAll = true", File.ReadAllText(Path.Combine("UserData", "MelonPreferences.cfg")));
     }
 }
+
+public class SettingsWindowScrollTests : ModRun
+{
+    [Fact]
+    public void ThePageScrollsAndASwitchScrolledUnderTheTitleBarIsNotClicked()
+    {
+        Press(Key.F8);
+        var title = Corners(Text("Custom levels")).Low.y;
+        Mouse.current.position.Set(new Vector2(Screen.width / 2f, Screen.height / 2f));
+        Mouse.current.scroll.Set(new Vector2(0f, -1f));
+        Frames(1);
+        Assert.Equal(title + 40f, Corners(Text("Custom levels")).Low.y, 1);
+        // The feature's switch now lies under the title bar: a press there is the bar's.
+        ClickHeaderSwitch();
+        Assert.Contains("PC_BossListPanel", UnityEngine.Object.FindObjectsOfType<UnityEngine.RectTransform>().Select(r => r.name));
+    }
+}

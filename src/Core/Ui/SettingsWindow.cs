@@ -634,7 +634,8 @@ public sealed class SettingsWindow
 			}
 
 		Feature feature = _pages[_selected].Feature;
-		if (_headerSwitch != null && feature != null && !feature.Failed && Pointer.Clicked(_headerSwitch.Rect))
+		// The switch scrolls with the rows, so it too answers only over the viewport.
+		if (_headerSwitch != null && feature != null && !feature.Failed && Pointer.Over(_viewport) && Pointer.Clicked(_headerSwitch.Rect))
 			feature.Switch.Value = !feature.Switch.Value;
 
 		// Rows respond only with the pointer over the viewport, since rows scrolled out of view
