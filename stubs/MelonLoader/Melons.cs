@@ -52,12 +52,18 @@ namespace MelonLoader
         public static void Warning(string message) => Write("[WARNING] ", message);
         public static void Error(string message) => Write("[ERROR] ", message);
 
+        private static readonly object Writing = new();
+
+        // Mods log from their own threads too.
         private static void Write(string level, string message)
         {
             var line = $"[{DateTime.Now:HH:mm:ss.fff}] {level}{message}";
-            Console.WriteLine(line);
-            Directory.CreateDirectory(Utils.MelonEnvironment.MelonLoaderDirectory);
-            File.AppendAllText(Path.Combine(Utils.MelonEnvironment.MelonLoaderDirectory, "Latest.log"), line + "\n");
+            lock (Writing)
+            {
+                Console.WriteLine(line);
+                Directory.CreateDirectory(Utils.MelonEnvironment.MelonLoaderDirectory);
+                File.AppendAllText(Path.Combine(Utils.MelonEnvironment.MelonLoaderDirectory, "Latest.log"), line + "\n");
+            }
         }
     }
 
