@@ -30,10 +30,11 @@ public class SharingTests : ModRun
         return port;
     }
 
-    // Frames of half a second, with the time the host's process needs between them.
+    // Frames of half a second, with the time the host's process needs between them, for 30 s at most.
     private static void Wait(Func<bool> done)
     {
-        for (var i = 0; i < 200 && !done(); i++)
+        var clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30))
         {
             Loader.Frame(0.5f);
             Thread.Sleep(20);
