@@ -11,7 +11,6 @@ public abstract class Feature
 {
     protected Feature(string id, string title, string summary)
     {
-        Id = id;
         Title = title;
         Summary = summary;
         Settings = new SettingsPage(id, title);
@@ -19,7 +18,6 @@ public abstract class Feature
         Switch = Settings.Toggle("Enabled", true, "On", shown: false);
     }
 
-    public string Id { get; }
     public string Title { get; }
     public string Summary { get; }
     public SettingsPage Settings { get; }

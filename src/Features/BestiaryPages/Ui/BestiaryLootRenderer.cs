@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using System.Globalization;
 using Il2Cpp;
 using PocketCompendium.Features.BestiaryPages.Game;
+using PocketCompendium.Features.BestiaryPages.Skills;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -60,7 +60,7 @@ internal static class BestiaryLootRenderer
             slot.tooltip.text = drop.item.ToolTip();
             slot.tooltip.enabled = found || BestiaryPagesFeature.ShowUndiscoveredDrops;
 
-            var chance = BestiaryPagesFeature.ShowDropChances ? Percent(Fatecharm.Chance(drop, armed)) : null;
+            var chance = BestiaryPagesFeature.ShowDropChances ? SkillText.Percent(Fatecharm.Chance(drop, armed)) : null;
             DropMarks.Apply(slot, chance, Fatecharm.Raises(drop) && charm != null ? charm.image : null, armed, found);
             GamepadLootNavigation.EnsureSelectable(slot);
             Shown.Add(slot);
@@ -82,8 +82,4 @@ internal static class BestiaryLootRenderer
             DropMarks.Clear(slot);
         Shown.Clear();
     }
-
-    // 0.5 reads "50%", 0.025 reads "2.5%".
-    private static string Percent(float chance) =>
-        (chance * 100f).ToString("0.##", CultureInfo.InvariantCulture) + "%";
 }
