@@ -100,5 +100,7 @@ public class SkillTextTests
         Assert.Equal((140.0 + 70, SkillShape.AroundCaster, "area_damage", true, false),
             (facts.Damage, facts.Shape, facts.Effect.skill_type, facts.IsSpecial, facts.HasCastBar));
         Assert.False(SkillEffectExtractor.From(new PassiveSkill(), 50, 70, 1, 3).IsSpecial);
+        // A hit with no damage type is physical, as its card says.
+        Assert.Equal(50.0, SkillEffectExtractor.From(new TargetDamageSkill { damageType = "" }, 50, 70, 1, 1).Damage);
     }
 }

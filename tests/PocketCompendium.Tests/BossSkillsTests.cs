@@ -65,12 +65,14 @@ public class BossSkillsTests : ModRun
     [Fact]
     public void TheTargetIsPreviewedBeforeTheFirstHitAndHiddenTiersNeverShow()
     {
+        // A second Lich that nobody fights.
+        Lich();
         Player.localPlayer.target = _lich;
         Frames(15);
         Assert.Equal(["Skills", "Lich"], Panel());
         Player.localPlayer.target = null;
         Frames(15);
-        Assert.DoesNotContain("Lich", Panel());
+        Assert.Empty(Panel());
 
         Press(Key.F8);
         Click("Boss skills");
@@ -134,8 +136,8 @@ public class BossSkillsTests : ModRun
         Assert.DoesNotContain("PanelScale = 1\n", config);
 
         Restart();
-        Lich();
-        Fight(1);
+        Player.localPlayer.target = Lich();
+        Frames(15);
         Assert.Equal(moved, Host.Corners(Host.Text("Skills")).Low);
     }
 }

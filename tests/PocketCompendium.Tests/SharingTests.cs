@@ -74,6 +74,8 @@ public class SharingTests : ModRun
         Wait(() => State("Wolf").Source != StateSource.Shared);
         Assert.Equal((StateSource.SeenCorpse, true), (State("Wolf").Source, State("Wolf").Estimate));
         Assert.True(host.WaitForExit(30000));
+        // The untimed wait also waits for the last of the output.
+        host.WaitForExit();
         lock (output)
         {
             Assert.Contains("[network] Player 1 joined", output.ToString());
