@@ -98,7 +98,7 @@ internal static class SkillCardDetails
     {
         // An empty or null damage type is described as Physical, which selects the Armor Class
         // sentence below.
-        string damageType = string.IsNullOrEmpty(skill.Effect.damage_type) ? "Physical" : skill.Effect.damage_type!;
+        string damageType = SkillText.DamageType(skill.Effect.damage_type);
         string deliveredDamage = $"Skill Damage: {SkillText.Number(skill.Damage!.Value)} {damageType.ToLowerInvariant()}.";
         // Manaburn returns early, so its text never mentions Armor Class or resist mitigation.
         if (skill.Effect.is_manaburn_skill)

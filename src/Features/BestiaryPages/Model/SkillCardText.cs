@@ -11,8 +11,7 @@ internal sealed class MonsterSkillSummary
     {
         DamageTypes = skills
             .Where(skill => skill.Damage is not null)
-            // An empty damage type is Physical, as the hover text says.
-            .GroupBy(skill => string.IsNullOrEmpty(skill.Effect.damage_type) ? "Physical" : skill.Effect.damage_type!)
+            .GroupBy(skill => SkillText.DamageType(skill.Effect.damage_type))
             .Select(group => new KeyValuePair<string, double>(group.Key, group.Max(skill => skill.Damage!.Value)))
             .OrderByDescending(pair => pair.Value)
             .ToList();
@@ -56,7 +55,7 @@ internal static class SkillCardText
             sentences.Add($"Pulls its target to {monsterName} from {SkillText.Range(facts.SummonMinimumReach, facts.SummonMaximumReach, "yd")} away.");
         if (facts.Damage is double damage)
         {
-            string type = (string.IsNullOrEmpty(effect.damage_type) ? "Physical" : effect.damage_type!).ToLowerInvariant();
+            string type = SkillText.DamageType(effect.damage_type).ToLowerInvariant();
             sentences.Add($"{Reach(facts, monsterName)} for {SkillText.Number(damage)} {type} damage.");
         }
         foreach (var control in facts.Controls)

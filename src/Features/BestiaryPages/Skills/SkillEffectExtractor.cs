@@ -25,7 +25,7 @@ internal static class SkillEffectExtractor
         switch (skill)
         {
             case DamageSkill hit:
-                ReadDamage(facts, hit, hit.damageType is null or "" or "Physical" ? damage : magicDamage, level);
+                ReadDamage(facts, hit, SkillText.DamageType(hit.damageType) == "Physical" ? damage : magicDamage, level);
                 break;
             case BuffSkill buff:
                 ReadBuff(facts, buff, level);

@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace PocketCompendium.Features.BestiaryPages.Skills;
 
-// How numbers read in the skill texts.
+// How numbers and damage types read in the skill texts.
 internal static class SkillText
 {
     private static readonly CultureInfo Invariant = CultureInfo.InvariantCulture;
@@ -13,6 +13,9 @@ internal static class SkillText
 
     /// <summary>A fraction as a percentage: 0.0005 reads "0.05%", 0.9 reads "90%".</summary>
     public static string Percent(double fraction) => (fraction * 100.0).ToString("0.##", Invariant) + "%";
+
+    /// <summary>The damage type, Physical when it is empty or missing.</summary>
+    public static string DamageType(string? type) => string.IsNullOrEmpty(type) ? "Physical" : type;
 
     public static string Seconds(double seconds) => Number(seconds) + " s";
 
