@@ -26,6 +26,11 @@ public class BossSkillsTests : ModRun
         .OrderByDescending(t => Host.Corners(t).High.y).ThenBy(t => Host.Corners(t).Low.x)
         .Select(t => t.VisibleText.Replace('\u00A0', ' ')).ToList();
 
+    // The header's buttons count from its right edge: lock, compact, settings, "fighting only".
+    private static Vector2 Button(int slot) => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>()
+        .Where(i => i.name == "iconButton" && i.rectTransform.position.x > 900 && i.transform.IsChildOf(Overlay.Panels))
+        .OrderByDescending(i => i.rectTransform.position.x).ElementAt(slot).rectTransform.position;
+
     // The player hits the Lich, and the Lich answers with a skill.
     private void Fight(int skill)
     {
@@ -72,7 +77,11 @@ public class BossSkillsTests : ModRun
         Assert.Equal(["Skills", "Lich"], Panel());
         Player.localPlayer.target = null;
         Frames(15);
-        Assert.Empty(Panel());
+        Assert.Equal(["Skills"], Panel());
+        ClickAt(Button(3));
+        Assert.Equal(2, Panel().Count(text => text == "Lich"));
+        ClickAt(Button(3));
+        Assert.Equal(["Skills"], Panel());
 
         Press(Key.F8);
         Click("Boss skills");
@@ -109,15 +118,11 @@ public class BossSkillsTests : ModRun
     public void CompactRowsTheButtonsAndThePlaceAreKeptAcrossARestart()
     {
         Fight(1);
-        var buttons = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Image>()
-            .Where(i => i.name == "iconButton" && i.rectTransform.position.x > 900 && i.transform.IsChildOf(Overlay.Panels))
-            .OrderByDescending(i => i.rectTransform.position.x).ToList();
-        Vector2 Middle(int slot) => buttons[slot].rectTransform.position;
         var rowsBefore = Host.Corners(Host.Text("Soul Drain")).Low.y;
-        ClickAt(Middle(1));
+        ClickAt(Button(1));
         Assert.Contains("Compact = true", File.ReadAllText(Path.Combine("UserData", "MelonPreferences.cfg")));
         Assert.True(Host.Corners(Host.Text("Soul Drain")).Low.y > rowsBefore);
-        ClickAt(Middle(2));
+        ClickAt(Button(2));
         Assert.Contains("Compact rows", Shown());
         Press(Key.F8);
 
@@ -127,7 +132,7 @@ public class BossSkillsTests : ModRun
         Mouse.current.position.Set(grip.rectTransform.position);
         Frames(1);
         Drag(grip.rectTransform.position, (Vector2)grip.rectTransform.position + new Vector2(60f, 0f));
-        ClickAt(Middle(0));
+        ClickAt(Button(0));
         var moved = Host.Corners(Host.Text("Skills")).Low;
         // Moved 100 to the left, and scaled up from its top left corner.
         Assert.InRange(moved.x, title.x - 100f, title.x - 90f);
@@ -136,8 +141,8 @@ public class BossSkillsTests : ModRun
         Assert.DoesNotContain("PanelScale = 1\n", config);
 
         Restart();
-        Player.localPlayer.target = Lich();
-        Frames(15);
+        Lich();
+        Fight(1);
         Assert.Equal(moved, Host.Corners(Host.Text("Skills")).Low);
     }
 }

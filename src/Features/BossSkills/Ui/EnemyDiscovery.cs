@@ -10,9 +10,8 @@ using Combat = PocketCompendium.Features.BossSkills.Game.Combat;
 namespace PocketCompendium.Features.BossSkills.Ui;
 
 /// <summary>
-/// Finds the living monsters of the shown tiers that have skills to count down and fight the player, its pet
-/// or were engaged, plus the player's target for the header's preview. The engaged mark is kept from scan to
-/// scan while the monster is around.
+/// Finds the living monsters of the shown tiers that have skills to count down, and marks the ones
+/// the player is fighting. The mark is kept from scan to scan while the monster is around.
 /// </summary>
 internal sealed class EnemyDiscovery
 {
@@ -40,8 +39,7 @@ internal sealed class EnemyDiscovery
             if (!info.Engaged && StartedCast(monster) && Combat.InCombat(player, now) && Fights(monster, player))
                 info.Engaged = true;
             var alive = monster.state != "DEAD" && monster.health.current > 0;
-            var relevant = info.Engaged || player.target == monster || Fights(monster, player);
-            if (relevant && RelevanceFilter.ShouldPreviewTarget(tier == Tier.Boss, tier == Tier.Elite, tier == Tier.Fabled, alive, info.Skills.Count))
+            if (RelevanceFilter.ShouldPreviewTarget(tier == Tier.Boss, tier == Tier.Elite, tier == Tier.Fabled, alive, info.Skills.Count))
                 enemies.Add(info);
         }
         foreach (var netId in new List<uint>(_known.Keys))
