@@ -15,6 +15,7 @@ namespace UnityEngine
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
         public bool overrideSorting { get; set; }
+        public bool overridePixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
 

@@ -71,6 +71,8 @@ public class SkillTextTests
         var text = SkillCardDetails.Hover(curse, "Curse", "Lich");
         Assert.Contains("Each point of the target's Poison Resist adds 0.05% to its chance to resist this debuff.", text);
         Assert.Contains("Cleanse Resist: This debuff cannot be cleansed.", text);
+        var rot = Facts(new SkillEffectInput { skill_type = "target_debuff", damage_over_time_type = "", healing_per_second_bonus = new LinearValue(-20, 0) });
+        Assert.Contains("Damage over Time: 20 magic damage per second. Each point of the target's Magic Resist", SkillCardDetails.Hover(rot, "Rot", "Lich"));
 
         var hit = Facts(new SkillEffectInput { skill_type = "target_damage", damage_type = "Fire" });
         hit.Damage = 1800;

@@ -64,6 +64,8 @@ public class BossListTests : ModRun
         Frames(40);
         Assert.Contains("Ogre", Panel());
         Assert.Contains("In combat", Panel());
+        // A monster that is up has its portrait in full colour, not greyed.
+        Assert.Equal(Color.white, Host.Text("Ogre").transform.parent.Find("portrait/image").GetComponent<UnityEngine.UI.Image>().color);
 
         Loader.UnloadScene(1, "World");
         Loader.LoadScene(0, "Menu");
@@ -75,9 +77,12 @@ public class BossListTests : ModRun
     public void CompactStyleShowsTilesWithCaptionsAndTheHeaderOnHover()
     {
         Setting("Style", "Compact");
+        Player.localPlayer.bossesKilled["Ogre"] = 1;
+        Frames(40);
         Assert.DoesNotContain("Bosses", Panel());
         Assert.Contains("Up", Panel());
         var tile = Host.Texts().First(t => t.VisibleText == "Up" && t.transform.IsChildOf(Overlay.Panels));
+        Assert.Equal(Color.white, tile.transform.parent.Find("image").GetComponent<UnityEngine.UI.Image>().color);
         Mouse.current.position.Set((Host.Corners(tile).Low + Host.Corners(tile).High) / 2f);
         Frames(2);
         Assert.Contains("Bosses", Panel());

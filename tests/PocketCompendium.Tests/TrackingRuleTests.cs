@@ -44,6 +44,8 @@ public class SpawnResolverTests
         Assert.Equal(SpawnState.Guards, SpawnResolver.Host(Rules(summoned: true), held, 100).State);
         held.SummonReady = true;
         Assert.Equal(SpawnState.Due, SpawnResolver.Host(Rules(summoned: true), held, 100).State);
+        held.Started = false;
+        Assert.Equal(SpawnState.Due, SpawnResolver.Host(Rules(summoned: true), held, 100).State);
         var memory = new MonsterMemory { DeathAt = 0, DeathSource = StateSource.KillNotice };
         Assert.Equal(SpawnState.Due, SpawnResolver.Client(Rules(summoned: true), new ClientReading(), memory, 1000).State);
     }
@@ -77,6 +79,10 @@ public class WorldMemoryTests
         Assert.False(memory.Observe("Bat", Rules, new ClientReading(), 1900));
         Assert.True(memory.Observe("Bat", Rules, new ClientReading { Spawned = true }, 1900));
         Assert.Equal((1840, StateSource.SeenCorpse), (memory.Find("Bat").DeathAt, memory.Find("Bat").DeathSource));
+        // A corpse found 10 s after the last sighting died after it, not a whole corpse time before.
+        memory.Observe("Elk", Rules, new ClientReading { Spawned = true, Alive = true, Engaged = true }, 1800);
+        memory.Observe("Elk", Rules, new ClientReading { Spawned = true }, 1810);
+        Assert.True(memory.Find("Elk").KnowsDeath);
     }
 
     [Fact]

@@ -89,7 +89,7 @@ public static class SpawnResolver
     // Summoned monsters go through Dead so the guard check still applies.
     if (reading.Deadline > now || rules.Summoned)
       return Dead(rules, reading.Deadline, now, false, StateSource.Host, null, false,
-        new Guards(false, reading.GuardsAlive, reading.GuardsTotal));
+        new Guards(reading.SummonReady, reading.GuardsAlive, reading.GuardsTotal));
     if (rules.Rolls)
       return new TrackedState { State = SpawnState.Due, Source = StateSource.Host, WaitsForEntry = true };
     if (rules.HasWindow && !GameClock.InWindow(now, rules.WindowStart, rules.WindowEnd))

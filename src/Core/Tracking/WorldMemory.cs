@@ -55,9 +55,10 @@ namespace PocketCompendium.Core.Tracking
             if (memory.KnowsDeath && memory.DeathAt.Value + rules.KillToRespawnSeconds > now)
                 return false;
             var shared = memory.SeenUpAt != null && now - memory.SeenUpAt.Value <= SawItDieSeconds;
-            // Otherwise the corpse is assumed to have lain for CorpseSeconds. Example: now 1000,
-            // last seen up at 990, CorpseSeconds 60, so the death is set to 940.
-            memory.DeathAt = shared ? now : now - rules.CorpseSeconds;
+            // Otherwise the corpse is assumed to have lain for CorpseSeconds, though no longer than
+            // since the last sighting. Example: now 1000 and CorpseSeconds 60 set the death to 940,
+            // or to 990 when the monster was last seen up at 990.
+            memory.DeathAt = shared ? now : Math.Max(now - rules.CorpseSeconds, memory.SeenUpAt ?? double.MinValue);
             memory.DeathSource = shared ? StateSource.SeenDeath : StateSource.SeenCorpse;
             return true;
         }

@@ -59,7 +59,7 @@ namespace PocketCompendium.Features.MapPins
             if (_container == null) CreateContainer(localMap.localMap);
 
             // Portrait, timer and tooltip are only redrawn when the tracker's version changes or a
-            // pin is new. Positions are set every frame because the map view moves.
+            // pin is new or shown again. Positions are set every frame because the map view moves.
             bool rebuild = tracker.Version != _version;
             _version = tracker.Version;
 
@@ -92,6 +92,7 @@ namespace PocketCompendium.Features.MapPins
                 }
 
                 pin.Used = true;
+                bool redraw = rebuild || !pin.Rect.gameObject.activeSelf;
                 pin.SetActive(true);
                 // Maps 0..1 onto the map image's rect, e.g. xMin -200, width 400 and x 0.75 give
                 // 100.
@@ -99,7 +100,7 @@ namespace PocketCompendium.Features.MapPins
                     viewport.xMin + viewport01.x * viewport.width,
                     viewport.yMin + viewport01.y * viewport.height);
 
-                if (rebuild)
+                if (redraw)
                     pin.Show(monster, tracker.Now, watchlist.Contains(monster.Key));
 
                 // Only one click is acted on per frame; a later monster in the loop wins.
@@ -133,6 +134,7 @@ namespace PocketCompendium.Features.MapPins
             var mapCanvas = localMap.canvas;
             var canvas = _container.gameObject.AddComponent<Canvas>();
             canvas.overrideSorting = true;
+            canvas.overridePixelPerfect = true;
             // One above the map's own canvas so the pins draw over it. The raycaster lets the
             // pins' buttons and tooltips get pointer events under their own canvas.
             canvas.sortingOrder = (mapCanvas != null ? mapCanvas.sortingOrder : 0) + 1;

@@ -175,10 +175,11 @@ internal static class SkillCardDetails
 
         if (Value(effect.healing_per_second_bonus) < 0.0)
         {
-            // Melee debuffs and Physical ticks are reduced by Armor Class; a null type is treated
-            // as Magic both here and in the damage wording.
-            string resistedStat = effect.is_melee_debuff || effect.damage_over_time_type == "Physical" ? "Armor Class" : ResistStat(effect.damage_over_time_type ?? "Magic");
-            paragraphs.Add($"Damage over Time: {SkillText.Number(-Value(effect.healing_per_second_bonus))} {(effect.damage_over_time_type ?? "Magic").ToLowerInvariant()} damage per second. Each point of the target\'s {resistedStat} reduces each damage tick by {SkillText.Percent(0.0005)}, up to {SkillText.Percent(0.9)}." + duration);
+            // Melee debuffs and Physical ticks are reduced by Armor Class; a null or empty type is
+            // treated as Magic both here and in the damage wording.
+            string damageOverTimeType = string.IsNullOrEmpty(effect.damage_over_time_type) ? "Magic" : effect.damage_over_time_type;
+            string resistedStat = effect.is_melee_debuff || damageOverTimeType == "Physical" ? "Armor Class" : ResistStat(damageOverTimeType);
+            paragraphs.Add($"Damage over Time: {SkillText.Number(-Value(effect.healing_per_second_bonus))} {damageOverTimeType.ToLowerInvariant()} damage per second. Each point of the target\'s {resistedStat} reduces each damage tick by {SkillText.Percent(0.0005)}, up to {SkillText.Percent(0.9)}." + duration);
         }
         if (Value(effect.health_percent_per_second_bonus) < 0.0)
             paragraphs.Add("Health Drain: Removes " + SkillText.Percent(-Value(effect.health_percent_per_second_bonus)) + " of the target\'s maximum health per second." + duration);
