@@ -154,15 +154,15 @@ internal static class Catalogue
         Transform altar, ScriptableItem item)
     {
         if (waves == null) return;
-        var waveEnd = waves.GetEnumerator();
-        while (waveEnd.MoveNext())
+        var waveEnumerator = waves.GetEnumerator();
+        while (waveEnumerator.MoveNext())
         {
-            WaveMonsterSpawnEvent wave = waveEnd.Current;
+            WaveMonsterSpawnEvent wave = waveEnumerator.Current;
             if (wave?.waveMonsters == null) continue;
-            var melt = wave.waveMonsters.GetEnumerator();
-            while (melt.MoveNext())
+            var monsterEnumerator = wave.waveMonsters.GetEnumerator();
+            while (monsterEnumerator.MoveNext())
             {
-                Monster monster = melt.Current?.monster;
+                Monster monster = monsterEnumerator.Current?.monster;
                 if (monster != null && keys.Contains(monster.name))
                     altars[monster.name] = (altar, item);
             }

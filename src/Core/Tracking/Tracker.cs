@@ -304,8 +304,8 @@ namespace PocketCompendium.Core.Tracking
         private TrackedState ResolveClient(TrackedMonster monster, double now)
         {
             var reading = default(ClientReading);
-            var live = monster.Placed;
-            if (live == null)
+            var placed = monster.Placed;
+            if (placed == null)
             {
                 ReadLive(monster.Live, out reading.Spawned, out reading.Alive, out reading.Engaged);
                 return _shared.TryGetValue(monster.Key, out var sent)
@@ -313,11 +313,11 @@ namespace PocketCompendium.Core.Tracking
                     : SpawnResolver.Client(monster.Rules, reading, null, now);
             }
             // An inactive object, or one with network id 0, counts as not spawned.
-            reading.Spawned = live.gameObject.activeInHierarchy && live.netId != 0;
+            reading.Spawned = placed.gameObject.activeInHierarchy && placed.netId != 0;
             if (reading.Spawned)
             {
-                reading.Alive = live.state != "DEAD" && live.health.current > 0;
-                reading.Engaged = live.aggroList.Count > 0;
+                reading.Alive = placed.state != "DEAD" && placed.health.current > 0;
+                reading.Engaged = placed.aggroList.Count > 0;
             }
 
             if (_memory.Observe(monster.Key, monster.Rules, reading, now))

@@ -54,12 +54,12 @@ namespace PocketCompendium.Core.Tracking
             // not move it. Example: death at 100 with a 600 s respawn, seen at 400, stays at 100.
             if (memory.KnowsDeath && memory.DeathAt.Value + rules.KillToRespawnSeconds > now)
                 return false;
-            var shared = memory.SeenUpAt != null && now - memory.SeenUpAt.Value <= SawItDieSeconds;
+            var sawItDie = memory.SeenUpAt != null && now - memory.SeenUpAt.Value <= SawItDieSeconds;
             // Otherwise the corpse is assumed to have lain for CorpseSeconds, though no longer than
             // since the last sighting. Example: now 1000 and CorpseSeconds 60 set the death to 940,
             // or to 990 when the monster was last seen up at 990.
-            memory.DeathAt = shared ? now : Math.Max(now - rules.CorpseSeconds, memory.SeenUpAt ?? double.MinValue);
-            memory.DeathSource = shared ? StateSource.SeenDeath : StateSource.SeenCorpse;
+            memory.DeathAt = sawItDie ? now : Math.Max(now - rules.CorpseSeconds, memory.SeenUpAt ?? double.MinValue);
+            memory.DeathSource = sawItDie ? StateSource.SeenDeath : StateSource.SeenCorpse;
             return true;
         }
 

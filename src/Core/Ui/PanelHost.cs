@@ -321,8 +321,8 @@ public sealed class PanelHost
 
         // At least 1, so a zero width cannot divide by zero. Dragging one unscaled width to the
         // right adds 1 to the scale: with width 200 and delta.x 100, a scale of 1.0 becomes 1.5.
-        var aspect = Mathf.Max(1f, Rect.sizeDelta.x);
-        var scale = Mathf.Clamp(_startScale + delta.x / aspect, MinScale, MaxScale);
+        var width = Mathf.Max(1f, Rect.sizeDelta.x);
+        var scale = Mathf.Clamp(_startScale + delta.x / width, MinScale, MaxScale);
         _scale.Value = scale;
         Rect.localScale = Vector3.one * scale;
     }

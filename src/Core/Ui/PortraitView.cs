@@ -104,28 +104,28 @@ public sealed class RoundPortraitView
     public RoundPortraitView(Transform parent, float size, float frame, float ring)
     {
         // This is the outer diameter, with the ring on both sides: size 40 and ring 3 give 46.
-        var circumference = size + 2f * ring;
+        var diameter = size + 2f * ring;
         Rect = HudFactory.Rect("roundPortrait", parent).GetComponent<RectTransform>();
-        Rect.sizeDelta = new Vector2(circumference, circumference);
+        Rect.sizeDelta = new Vector2(diameter, diameter);
 
         _glow = HudFactory.Tinted("glow", Rect, Shapes.Glow, new Color(1f, 0.843f, 0f, 0.55f));
-        _glow.rectTransform.sizeDelta = new Vector2(circumference * 1.9f, circumference * 1.9f);
+        _glow.rectTransform.sizeDelta = new Vector2(diameter * 1.9f, diameter * 1.9f);
         _glow.enabled = false;
 
         var edge = HudFactory.Tinted("edge", Rect, Shapes.Disc, Edge);
         // Two units larger, leaving a one-unit dark edge outside the ring.
-        edge.rectTransform.sizeDelta = new Vector2(circumference + 2f, circumference + 2f);
+        edge.rectTransform.sizeDelta = new Vector2(diameter + 2f, diameter + 2f);
 
         // With no ring, SetProgress does nothing.
         if (ring > 0f)
         {
             _ringTrack = HudFactory.Tinted("ringTrack", Rect, Shapes.Disc, RingTrack);
-            _ringTrack.rectTransform.sizeDelta = new Vector2(circumference, circumference);
+            _ringTrack.rectTransform.sizeDelta = new Vector2(diameter, diameter);
 
             // The ring is a full disc. The frame disc made after it covers its middle, so only an
             // outer band one ring wide shows.
             _ring = HudFactory.Tinted("ring", Rect, Shapes.Disc, Theme.Ready);
-            _ring.rectTransform.sizeDelta = new Vector2(circumference, circumference);
+            _ring.rectTransform.sizeDelta = new Vector2(diameter, diameter);
             _ring.type = Image.Type.Filled;
             _ring.fillMethod = Image.FillMethod.Radial360;
             _ring.fillOrigin = (int)Image.Origin360.Top;

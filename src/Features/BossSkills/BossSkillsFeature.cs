@@ -56,8 +56,8 @@ namespace PocketCompendium.Features.BossSkills
                 return;
             }
 
-            NetworkManagerMMO nativeNetwork = GameAccess.NetworkManagerMmo;
-            if (nativeNetwork == null)
+            NetworkManagerMMO network = GameAccess.NetworkManagerMmo;
+            if (network == null)
             {
                 // Without this cast the game's server time is unreachable and every cooldown below would be unknown,
                 // so the whole panel stays down rather than lying about remaining times.
@@ -72,7 +72,7 @@ namespace PocketCompendium.Features.BossSkills
             }
 
             // Read once per frame so the scan and the render use the same time.
-            double now = GameAccess.ServerTime(nativeNetwork);
+            double now = GameAccess.ServerTime(network);
 
             _scanTimer += Time.deltaTime;
             // Enemies are scanned every 0.2 s, about every 12 frames at 60 fps, while the

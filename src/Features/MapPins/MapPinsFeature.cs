@@ -42,21 +42,21 @@ namespace PocketCompendium.Features.MapPins
         {
             var tracker = PocketCompendium.Core.Tracking.Tracker.Current;
             var player = GameAccess.LocalPlayer;
-            var localMap = Il2Cpp.UIMap.singleton;
+            var map = Il2Cpp.UIMap.singleton;
             var quests = Il2Cpp.UIQuestTracking.singleton;
 
             // Any failed condition hides the whole container rather than destroying it, so pins
             // reappear without being created again.
             bool show = tracker != null && tracker.Ready && !tracker.Failed
-                        && player != null && localMap != null && localMap.localMap != null
-                        && localMap.panel.activeSelf && localMap.localMap.enabled
+                        && player != null && map != null && map.localMap != null
+                        && map.panel.activeSelf && map.localMap.enabled
                         && player.idZone != MaplessZone
                         && quests != null && quests.mapCamera != null;
 
             if (_container != null && _container.gameObject.activeSelf != show) _container.gameObject.SetActive(show);
             if (!show) return;
 
-            if (_container == null) CreateContainer(localMap.localMap);
+            if (_container == null) CreateContainer(map.localMap);
 
             // Portrait, timer and tooltip are only redrawn when the tracker's version changes or a
             // pin is new or shown again. Positions are set every frame because the map view moves.
@@ -64,7 +64,7 @@ namespace PocketCompendium.Features.MapPins
             _version = tracker.Version;
 
             var camera = quests.mapCamera;
-            var viewport = localMap.localMap.rectTransform.rect;
+            var viewport = map.localMap.rectTransform.rect;
             var watchlist = Watchlist.Current;
 
             TrackedMonster clicked = null;
@@ -84,7 +84,7 @@ namespace PocketCompendium.Features.MapPins
 
                 if (!_pins.TryGetValue(monster.Key, out var pin))
                 {
-                    pin = new PinView(_container, localMap.localMap.gameObject.layer);
+                    pin = new PinView(_container, map.localMap.gameObject.layer);
                     _pins[monster.Key] = pin;
                     // A new pin has no content yet, so it forces a redraw. The flag then stays
                     // raised for the remaining monsters of this frame.

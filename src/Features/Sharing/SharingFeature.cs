@@ -355,13 +355,13 @@ public sealed class SharingFeature : Feature
         }
 
         // Subscribing is asking to hear, so the whole view follows it now rather than at the next change.
-        List<KeyValuePair<string, TrackedState>> living = new(tracker.Monsters.Count);
+        List<KeyValuePair<string, TrackedState>> view = new(tracker.Monsters.Count);
         foreach (TrackedMonster monster in tracker.Monsters)
         {
-            living.Add(new KeyValuePair<string, TrackedState>(monster.Key, monster.State));
+            view.Add(new KeyValuePair<string, TrackedState>(monster.Key, monster.State));
         }
 
-        SendStates(player, living);
+        SendStates(player, view);
     }
 
     /// <summary>

@@ -179,7 +179,7 @@ public sealed class WorldMarkersFeature : Feature
         bool discovered = MonsterTooltip.Discovered(monster.Key);
         Color tint = GameAccess.TierColor(monster.Tier);
         // This is the share of the state's time still left, so 1 - 0.25 draws a pie 0.75 full.
-        float confidence = StateText.Remaining(state, monster.Rules, now);
+        float remaining = StateText.Remaining(state, monster.Rules, now);
 
         // Only these states get a pie, and the others pass null.
         bool shrinking = state.State is SpawnState.Window or SpawnState.Respawns or SpawnState.Estimated or SpawnState.Chance;
@@ -192,7 +192,7 @@ public sealed class WorldMarkersFeature : Feature
             discovered ? GameText.EntityName(monster.Key) : "???",
             StateText.Value(state, now),
             state.State == SpawnState.Window && monster.Rules.NightWindow ? Theme.Night : Color.white,
-            shrinking ? 1f - confidence : null,
+            shrinking ? 1f - remaining : null,
             unknown: !discovered);
     }
 
@@ -229,17 +229,17 @@ public sealed class WorldMarkersFeature : Feature
         // example, on 1920x1080 the reach is (914, 494), and an aim of (1500, 200) gives
         // min(0.609, 2.47) = 0.609, which puts the arrow at (1874, 662) on the right edge.
         float scale = Mathf.Min(reach.x / Mathf.Max(0.001f, Mathf.Abs(aim.x)), reach.y / Mathf.Max(0.001f, Mathf.Abs(aim.y)));
-        Vector2 on_screen = centre + (aim * scale);
+        Vector2 onScreen = centre + (aim * scale);
 
         Views views = ViewsOf(monster.Key);
         views.Used = true;
         views.Marker?.SetActive(false);
         views.Arrow ??= new EdgeArrowView(_root!);
         views.Arrow.SetActive(true);
-        views.Arrow.Rect.anchoredPosition = Local(on_screen);
+        views.Arrow.Rect.anchoredPosition = Local(onScreen);
 
         // The arrow is told whether it stands on the left half of the screen.
-        views.Arrow.Aim(Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg, on_screen.x < centre.x);
+        views.Arrow.Aim(Mathf.Atan2(aim.y, aim.x) * Mathf.Rad2Deg, onScreen.x < centre.x);
 
         // Same cache as the marker. ShowsMarker false means the arrow's content is current.
         if (views.Version == version && !views.ShowsMarker)

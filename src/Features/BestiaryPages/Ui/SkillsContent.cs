@@ -207,12 +207,12 @@ namespace PocketCompendium.Features.BestiaryPages.Ui
 
             // A card is at least 76 high so the 52 slot icon plus its margins always fits, even
             // with short text.
-            float height2 = Mathf.Max(76f, detailsTop - top + details.Rect.sizeDelta.y + 12f);
-            HudFactory.TopLeft(card, Pad, top, Inner, height2);
+            float cardHeight = Mathf.Max(76f, detailsTop - top + details.Rect.sizeDelta.y + 12f);
+            HudFactory.TopLeft(card, Pad, top, Inner, cardHeight);
             // Moved behind the slot, icon and text that were added after it, or its background
             // would cover them.
             card.transform.SetAsFirstSibling();
-            return y + height2 + 6f;
+            return y + cardHeight + 6f;
         }
 
         private static float OneLine(UnityEngine.Transform parent, Entry entry, string monsterName,
