@@ -11,7 +11,7 @@ public static class GameClock
     public const double HourSeconds = 150;
 
     /// <summary>The hour of the day, 0 to 23 in server time.</summary>
-    public static int Hour(double serverTime) => (int)Math.Floor((float)serverTime % 3600f / 2.5) / 60;
+    public static int Hour(double serverTime) => (int)Math.Floor((float)serverTime % DaySeconds / 2.5) / 60;
 
     /// <summary>Whether an hour falls in a window, which wraps midnight when its end comes first.</summary>
     public static bool IsHourBetween(int hour, int start, int end) =>

@@ -275,7 +275,7 @@ public sealed class SettingsWindow
 		Image background = HudFactory.Sliced("background", _window, Shapes.Rounded, WindowBackground, 0.5f);
 		HudFactory.Stretch(background, Vector2.zero, Vector2.zero);
 		background.raycastTarget = true;
-		HudFactory.Stretch(HudFactory.Sliced("frame", _window, Shapes.RoundedOutline, new Color(1, 1, 1, 0.1f), 0.5f), Vector2.zero, Vector2.zero);
+		HudFactory.Stretch(HudFactory.Sliced("frame", _window, Shapes.RoundedOutline, Theme.Line, 0.5f), Vector2.zero, Vector2.zero);
 
 		Image accent = HudFactory.Tinted("accent", _window, Shapes.Fade, Theme.Gold);
 		accent.type = Image.Type.Simple;
@@ -323,7 +323,7 @@ public sealed class SettingsWindow
 	{
 		float top = BarHeight + 2f;
 		GameObject viewport = HudFactory.Rect("viewport", _window);
-		_viewport = HudFactory.TopLeft(viewport.GetComponent<RectTransform>(), LabelWidth + 20f, top, WindowWidth - NavWidth - 1f, WindowHeight - top - FooterHeight);
+		_viewport = HudFactory.TopLeft(viewport.GetComponent<RectTransform>(), NavWidth + 1f, top, WindowWidth - NavWidth - 1f, WindowHeight - top - FooterHeight);
 		viewport.AddComponent<RectMask2D>();
 
 		GameObject content = HudFactory.Rect("content", _viewport);
@@ -502,7 +502,7 @@ public sealed class SettingsWindow
 					for (int index = 0; index < views.Length; index++)
 					{
 						views[index] = new ChipView(rows, chips.Chips[index].Label);
-						HudFactory.TopLeft(views[index].Rect, x, rowY + 1f, views[index].Width, 24f);
+						HudFactory.TopLeft(views[index].Rect, x, rowY + 1f, views[index].Width, ChipView.Height);
 						// Chips are laid out left to right with a 6-unit gap, and each row is one
 						// line tall; nothing wraps, so many or wide chips run past the row width.
 						x += views[index].Width + 6f;

@@ -21,6 +21,7 @@ namespace PocketCompendium.Features.BestiaryPages.Ui
         private const float ContentTop = 74f;
         private const float ContentBottom = 24f;
         private const float ScrollStep = 40f;
+        private const float MinThumb = 24f;
         private const string WindowName = "PC_SkillsWindow";
 
         private static readonly Color TrackColor = new(1f, 1f, 1f, 0.06f);
@@ -215,7 +216,7 @@ namespace PocketCompendium.Features.BestiaryPages.Ui
             float track = viewport - 8f;
             // The thumb is the visible share of the track, at least 24; for example a 400 view
             // over 800 content on a 392 track gives 196.
-            float thumb = Mathf.Max(ContentBottom, track * (viewport / _contentHeight));
+            float thumb = Mathf.Max(MinThumb, track * (viewport / _contentHeight));
             HudFactory.TopLeft(_track, Width - 16f, ContentTop + 4f, 4f, track);
             // The thumb moves over the track's free length in proportion to the scroll, reaching
             // the bottom at full overflow.

@@ -173,7 +173,7 @@ internal sealed class BossListPanel
         // Tile columns that fit the width: each 44-px tile takes one gap, plus one extra gap
         // because n tiles need only n-1 gaps. Example: width 210 gives (210 - 12 + 6) / 50 = 4.08,
         // so 4 columns. Never less than 1, even when the panel is narrower than one tile.
-        var columns = Mathf.Max(1, Mathf.FloorToInt((width - 2f * TilePad + TileGap) / (44f + TileGap)));
+        var columns = Mathf.Max(1, Mathf.FloorToInt((width - 2f * TilePad + TileGap) / (TileView.Size + TileGap)));
 
         foreach (var group in _groups)
         {
@@ -207,15 +207,15 @@ internal sealed class BossListPanel
                     // Tiles fill left to right and wrap every `columns` tiles. Index 5 with 4
                     // columns goes to column 1, row 1: x = 6 + 50 = 56, y = 6 + 50 = 56. Compact
                     // mode ignores y, which only grows in list mode.
-                    HudFactory.TopLeft(tile.Rect, TilePad + shown % columns * (44f + TileGap), TilePad + shown / columns * (44f + TileGap), 44f, 44f);
+                    HudFactory.TopLeft(tile.Rect, TilePad + shown % columns * (TileView.Size + TileGap), TilePad + shown / columns * (TileView.Size + TileGap), TileView.Size, TileView.Size);
                 }
                 else
                 {
                     var row = Pooled(_rows, shown, () => new RowView(_content));
                     row.Set(in data, width, first, watched);
                     row.SetTooltip(tooltip);
-                    HudFactory.TopLeft(row.Rect, 0f, y, width, ScrollStep);
-                    y += ScrollStep;
+                    HudFactory.TopLeft(row.Rect, 0f, y, width, RowView.Height);
+                    y += RowView.Height;
                 }
 
                 shown++;
@@ -249,10 +249,10 @@ internal sealed class BossListPanel
             var usedColumns = Mathf.Min(columns, shown);
             // Compact height replaces the y counted by the loop: padding on both sides, plus
             // tiles, plus the gaps between rows. Example: 2 rows give 12 + 88 + 6 = 106.
-            y = 2f * TilePad + tileRows * 44f + (tileRows - 1) * TileGap;
+            y = 2f * TilePad + tileRows * TileView.Size + (tileRows - 1) * TileGap;
             // A few tiles shrink the panel to fit them, but never below CompactMinWidth, so the
             // header still has room for its title and controls.
-            contentWidth = Mathf.Max(CompactMinWidth, 2f * TilePad + usedColumns * 44f + (usedColumns - 1) * TileGap);
+            contentWidth = Mathf.Max(CompactMinWidth, 2f * TilePad + usedColumns * TileView.Size + (usedColumns - 1) * TileGap);
         }
         else if (_compact)
         {
