@@ -54,16 +54,9 @@ public sealed class AboutPage : ISettingsContent
 		y += 20f;
 
 		// Advances by the wrapped text's measured height plus a 12-unit gap.
-		y += Wrapped(
-            "fanMade",
-            parent,
-            "A fan-made mod. Please report its problems here, not to the game's developers." ,
-            x,
-            y,
-            width,
-            12.5f,
-            Theme.Muted
-        ).Rect.sizeDelta.y + 12f;
+		y += Wrapped("fanMade", parent,
+			"A fan-made mod. Please report its problems here, not to the game's developers.",
+			x, y, width, 12.5f, Theme.Muted).Rect.sizeDelta.y + 12f;
 
 		if (UpdateCheck.NewerVersionOut)
 		{

@@ -125,7 +125,7 @@ namespace PocketCompendium.Core.Settings
 
     public sealed class NoteRow : SettingRow
     {
-        public NoteRow(string text) => this.Text = text;
+        public NoteRow(string text) => Text = text;
         public string Text { get; }
     }
 

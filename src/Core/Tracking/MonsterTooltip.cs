@@ -23,7 +23,6 @@ internal static class MonsterTooltip
     float? distance = null, Vector2 direction = default)
   {
     TrackedState state = monster.State;
-    SpawnRules rules = monster.Rules;
     string zone = GameText.ZoneName("", monster.Zone);
     Text.Clear();
 
@@ -107,8 +106,7 @@ internal static class MonsterTooltip
     }
     Text.Append("Respawns ").Append(StateText.Minutes(rules.KillToRespawnSeconds))
       .Append(" after each kill.");
-    int? chance = rules.ChancePercent;
-    if (chance is int roll)
+    if (rules.ChancePercent is int roll)
       Text.Append(" Each spawn has a <b>").Append(roll).Append("% chance</b>.");
     if (rules.Summoned)
       Text.Append(" It spawns only while all ").Append(monster.Guards.Length)

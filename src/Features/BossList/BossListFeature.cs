@@ -71,8 +71,7 @@ public sealed class BossListFeature : Feature
 
         // Read the input first, on every frame: a collapse click has to land on the frame it happens, not after the
         // panel has been rebuilt for some other reason. When the input changed anything, the panel is rebuilt now.
-        bool inputChanged;
-        _panel.UpdateInput(watchlist, out inputChanged);
+        _panel.UpdateInput(watchlist, out bool inputChanged);
 
         // Size is compared directly, so a resize rebuilds even when no setting change was
         // reported.

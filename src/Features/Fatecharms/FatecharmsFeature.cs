@@ -121,7 +121,7 @@ namespace PocketCompendium.Features.Fatecharms
             // it shows and hides with the frame.
             if (_socket != null) return;
 
-            var caption = (Component)frame.Level.transform.parent;
+            var caption = frame.Level.transform.parent;
             var captionRect = caption.GetComponent<RectTransform>();
             var captionImage = caption.GetComponent<Image>();
 

@@ -40,7 +40,7 @@ namespace PocketCompendium.Features.MapPins
 
         protected internal override void Update()
         {
-            var tracker = PocketCompendium.Core.Tracking.Tracker.Current;
+            var tracker = Tracker.Current;
             var player = GameAccess.LocalPlayer;
             var map = Il2Cpp.UIMap.singleton;
             var quests = Il2Cpp.UIQuestTracking.singleton;
@@ -111,7 +111,7 @@ namespace PocketCompendium.Features.MapPins
 
             if (clicked is null) return;
 
-            if (Pointer.Shift) Features.BestiaryPages.BestiaryPageOpener.Open(clicked.Definition);
+            if (Pointer.Shift) BestiaryPageOpener.Open(clicked.Definition);
             else
             {
                 watchlist.Toggle(clicked.Key);

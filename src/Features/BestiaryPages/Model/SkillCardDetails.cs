@@ -19,7 +19,7 @@ internal static class SkillCardDetails
         {
             // The cast bar text is joined with a leading space here because it sits inside this
             // single sentence rather than in its own paragraph.
-            return $"<b>{skillName}</b>\nSummons {monsterName}\'s target from {SkillText.Range(skill.SummonMinimumReach, skill.SummonMaximumReach, "yd")} away and stuns it for {SkillText.Seconds(2.0)}.{CastBar(skill, monsterName, " ")} {monsterName} cannot summon a target within {SkillText.Yards(skill.SummonMinimumReach)}.";
+            return $"<b>{skillName}</b>\nSummons {monsterName}'s target from {SkillText.Range(skill.SummonMinimumReach, skill.SummonMaximumReach, "yd")} away and stuns it for {SkillText.Seconds(2.0)}.{CastBar(skill, monsterName, " ")} {monsterName} cannot summon a target within {SkillText.Yards(skill.SummonMinimumReach)}.";
         }
 
         List<string> paragraphs = [];
@@ -35,7 +35,7 @@ internal static class SkillCardDetails
         // Value turns a missing field into zero, so an absent lifetap percentage writes no
         // paragraph.
         if (Value(effect.lifetap_percent) > 0.0)
-            paragraphs.Add($"Lifetap: Heals {monsterName} for {SkillText.Percent(Value(effect.lifetap_percent))} of each hit\'s damage after the target\'s defenses, Ward and Mana Shield, rounded down. Damage beyond the target\'s remaining health still counts. Lifetap healing bonuses multiply the healing.");
+            paragraphs.Add($"Lifetap: Heals {monsterName} for {SkillText.Percent(Value(effect.lifetap_percent))} of each hit's damage after the target's defenses, Ward and Mana Shield, rounded down. Damage beyond the target's remaining health still counts. Lifetap healing bonuses multiply the healing.");
         // A dispel gets the dispel paragraph in place of the cleanse paragraph, since cleanse
         // layers describe a debuff that stays on the target.
         switch (effect.skill_type)
@@ -118,7 +118,7 @@ internal static class SkillCardDetails
         if (control.Kind == SkillThreatKind.Stun)
             return $"Stun: {chance} chance for {duration}. A feared target cannot be stunned, and a shorter stun cannot shorten an existing stun. Stuns dismount you.";
         if (control.Kind == SkillThreatKind.Fear)
-            return $"Fear: {chance} chance for {duration}. Every boss and any monster or companion whose page lists Immune to Fear is immune. A hit that stuns cannot also cause fear. The target\'s Fear Resist is a separate chance to avoid fear, even when this skill\'s fear chance succeeds. Reapplying fear can shorten it. Fear dismounts you.";
+            return $"Fear: {chance} chance for {duration}. Every boss and any monster or companion whose page lists Immune to Fear is immune. A hit that stuns cannot also cause fear. The target's Fear Resist is a separate chance to avoid fear, even when this skill's fear chance succeeds. Reapplying fear can shorten it. Fear dismounts you.";
         return $"Knockback: {chance} chance to push the target back {SkillText.Yards(control.Distance)} and stun it for {SkillText.Seconds(0.25)}. Cannot affect a stunned target or a hit that causes stun or fear. If an obstacle blocks the path, the target also takes {SkillText.Percent(0.0125)} of the damage just dealt, rounded up to at least {SkillText.Number(1.0)}. Targets {SkillText.Number(15.0)} or more levels above the attacker cannot be knocked back, unless the attacker is a boss.";
     }
 
@@ -127,7 +127,7 @@ internal static class SkillCardDetails
         string? stat = DebuffStat(effect);
         // With no matching debuff flag, DebuffStat returns null and the text says no resist roll
         // happens at all.
-        return stat is null ? "Resist Chance: The target gets no resist roll against this debuff." : $"Resist Chance: Each point of the target\'s {stat} adds {SkillText.Percent(0.0005)} to its chance to resist this {(effect.is_dispel ? "skill" : "debuff")}. Each {SkillText.Percent(0.01)} of the caster\'s Accuracy subtracts {SkillText.Percent(0.01)} from that chance. Each level the target is above the caster adds {SkillText.Percent(0.005)}, and each level below subtracts {SkillText.Percent(0.005)}, up to {SkillText.Percent(0.1)} either way. The chance stays between {SkillText.Percent(0.0)} and {SkillText.Percent(0.9)}.";
+        return stat is null ? "Resist Chance: The target gets no resist roll against this debuff." : $"Resist Chance: Each point of the target's {stat} adds {SkillText.Percent(0.0005)} to its chance to resist this {(effect.is_dispel ? "skill" : "debuff")}. Each {SkillText.Percent(0.01)} of the caster's Accuracy subtracts {SkillText.Percent(0.01)} from that chance. Each level the target is above the caster adds {SkillText.Percent(0.005)}, and each level below subtracts {SkillText.Percent(0.005)}, up to {SkillText.Percent(0.1)} either way. The chance stays between {SkillText.Percent(0.0)} and {SkillText.Percent(0.9)}.";
     }
 
     private static string CleanseResistance(SkillEffectInput effect)
@@ -145,7 +145,7 @@ internal static class SkillCardDetails
             return "Cleanse Resist: A matching cleanse removes this debuff completely in a single cast.";
         // Example: at 40% Cleanse Resist and 0% Accuracy, each of the two rolled layers goes with
         // 60% × 100% = 60%, so one cast clears all three layers 36% of the time.
-        string detail = $"Cleanse Resist: This debuff has {SkillText.Percent(cleanseResist)} Cleanse Resist and three layers. Cleansing removes the debuff only after all three are gone. A matching cleanse always removes one layer. Each of the other two layers has an independent {SkillText.Percent(1.0 - cleanseResist)} multiplied by ({SkillText.Percent(1.0)} + the cleansing caster\'s Accuracy) chance of removal, limited to {SkillText.Percent(0.0)} to {SkillText.Percent(1.0)}. At {SkillText.Percent(1.0)}, one cast removes all three layers.";
+        string detail = $"Cleanse Resist: This debuff has {SkillText.Percent(cleanseResist)} Cleanse Resist and three layers. Cleansing removes the debuff only after all three are gone. A matching cleanse always removes one layer. Each of the other two layers has an independent {SkillText.Percent(1.0 - cleanseResist)} multiplied by ({SkillText.Percent(1.0)} + the cleansing caster's Accuracy) chance of removal, limited to {SkillText.Percent(0.0)} to {SkillText.Percent(1.0)}. At {SkillText.Percent(1.0)}, one cast removes all three layers.";
         // A negative health-per-second bonus marks a damage-over-time debuff, the same test
         // BuffEffects uses for its damage-over-time paragraph.
         if (Value(effect.healing_per_second_bonus) < 0.0)
@@ -163,7 +163,7 @@ internal static class SkillCardDetails
         // Speed thresholds are checked from most negative up, so -50 or lower reads as sleep,
         // above -50 to -10 as root, and only above -10 as a slow.
         if (speedChange <= -50.0)
-            paragraphs.Add($"Sleep: Stops movement and action, cancels a monster\'s cast and makes it drop its target. Direct damage, ordinary damage-over-time ticks and applying a damage-over-time debuff wake the target. Ordering your pet to attack a sleeping monster or NPC also wakes it. Reaper Form health drain does not. Bosses and elite monsters always resist sleep. Every {SkillText.Seconds(6.0)}, a sleeping monster, NPC or pet rolls to wake. Each point of its Magic Resist adds {SkillText.Percent(0.001)} to that chance, which stays between {SkillText.Percent(0.05)} and {SkillText.Percent(0.95)}.{duration}");
+            paragraphs.Add($"Sleep: Stops movement and action, cancels a monster's cast and makes it drop its target. Direct damage, ordinary damage-over-time ticks and applying a damage-over-time debuff wake the target. Ordering your pet to attack a sleeping monster or NPC also wakes it. Reaper Form health drain does not. Bosses and elite monsters always resist sleep. Every {SkillText.Seconds(6.0)}, a sleeping monster, NPC or pet rolls to wake. Each point of its Magic Resist adds {SkillText.Percent(0.001)} to that chance, which stays between {SkillText.Percent(0.05)} and {SkillText.Percent(0.95)}.{duration}");
         else if (speedChange <= -10.0)
             paragraphs.Add("Root: Stops movement and does not break when the target takes damage. A rooted companion or mercenary has a " + SkillText.Percent(0.1) + " chance to break free every second. A rooted player has no automatic break-free roll." + duration);
         else if (speedChange < 0.0)
@@ -171,7 +171,7 @@ internal static class SkillCardDetails
         else if (speedChange > 0.0)
             paragraphs.Add("Movement: Increases speed by " + SkillText.Number(speedChange) + "." + duration);
         if (effect.is_blindness)
-            paragraphs.Add("Blindness: Covers the affected player\'s screen with a black overlay. It changes no combat stats and affects only players. The overlay fades out over " + SkillText.Seconds(1.0) + " when the effect ends." + duration);
+            paragraphs.Add("Blindness: Covers the affected player's screen with a black overlay. It changes no combat stats and affects only players. The overlay fades out over " + SkillText.Seconds(1.0) + " when the effect ends." + duration);
 
         if (Value(effect.healing_per_second_bonus) < 0.0)
         {
@@ -179,10 +179,10 @@ internal static class SkillCardDetails
             // treated as Magic both here and in the damage wording.
             string damageOverTimeType = string.IsNullOrEmpty(effect.damage_over_time_type) ? "Magic" : effect.damage_over_time_type;
             string resistedStat = effect.is_melee_debuff || damageOverTimeType == "Physical" ? "Armor Class" : ResistStat(damageOverTimeType);
-            paragraphs.Add($"Damage over Time: {SkillText.Number(-Value(effect.healing_per_second_bonus))} {damageOverTimeType.ToLowerInvariant()} damage per second. Each point of the target\'s {resistedStat} reduces each damage tick by {SkillText.Percent(0.0005)}, up to {SkillText.Percent(0.9)}." + duration);
+            paragraphs.Add($"Damage over Time: {SkillText.Number(-Value(effect.healing_per_second_bonus))} {damageOverTimeType.ToLowerInvariant()} damage per second. Each point of the target's {resistedStat} reduces each damage tick by {SkillText.Percent(0.0005)}, up to {SkillText.Percent(0.9)}." + duration);
         }
         if (Value(effect.health_percent_per_second_bonus) < 0.0)
-            paragraphs.Add("Health Drain: Removes " + SkillText.Percent(-Value(effect.health_percent_per_second_bonus)) + " of the target\'s maximum health per second." + duration);
+            paragraphs.Add("Health Drain: Removes " + SkillText.Percent(-Value(effect.health_percent_per_second_bonus)) + " of the target's maximum health per second." + duration);
         ResourceChange(paragraphs, effect.mana_per_second_bonus, "mana", false, duration);
         ResourceChange(paragraphs, effect.mana_percent_per_second_bonus, "maximum mana", true, duration);
         ResourceChange(paragraphs, effect.energy_per_second_bonus, "rage", false, duration);
@@ -233,7 +233,7 @@ internal static class SkillCardDetails
             string? type = effect.damage_shield_type;
             // Null, empty and "Unknown" shield types are all treated as unreduced, and the type
             // word is left out of the sentence.
-            string resistedBy = string.IsNullOrEmpty(type) || type == "Unknown" ? "Armor Class and resist stats do not reduce this shield\'s damage." : $"Each point of the attacker\'s {(type == "Physical" ? "Armor Class" : ResistStat(type))} reduces this shield\'s damage by {SkillText.Percent(0.0005)}, up to {SkillText.Percent(0.9)}.";
+            string resistedBy = string.IsNullOrEmpty(type) || type == "Unknown" ? "Armor Class and resist stats do not reduce this shield's damage." : $"Each point of the attacker's {(type == "Physical" ? "Armor Class" : ResistStat(type))} reduces this shield's damage by {SkillText.Percent(0.0005)}, up to {SkillText.Percent(0.9)}.";
             paragraphs.Add($"Damage Shield: {SkillText.Number(Value(effect.damage_shield))}{(string.IsNullOrEmpty(type) || type == "Unknown" ? "" : " " + type.ToLowerInvariant())} damage to the attacker when a non-spell, single-target attack with a base cast range below {SkillText.Yards(1.5)} hits the wearer. This is a fixed amount, not a share of the incoming hit. Scroll skills and weapon effects triggered on hit cannot trigger it. {resistedBy} Several shields add together after their individual reductions. The total then varies at random by up to {SkillText.Percent(0.1)} in either direction, with that variation rounded up." + duration);
         }
 
@@ -243,7 +243,7 @@ internal static class SkillCardDetails
                 // Only buff types show this line; debuff Cleanse Resist is already covered by
                 // CleanseResistance. A null chance compares false and shows nothing.
                 if (effect.prob_ignore_cleanse > 0.0)
-                    paragraphs.Add($"Cleanse Resist: {SkillText.Percent(effect.prob_ignore_cleanse.Value)}. A dispel\'s removal chance is {SkillText.Percent(1.0)} minus this buff\'s Cleanse Resist, adjusted by the dispel\'s reduction and limited to {SkillText.Percent(0.0)} to {SkillText.Percent(1.0)}.");
+                    paragraphs.Add($"Cleanse Resist: {SkillText.Percent(effect.prob_ignore_cleanse.Value)}. A dispel's removal chance is {SkillText.Percent(1.0)} minus this buff's Cleanse Resist, adjusted by the dispel's reduction and limited to {SkillText.Percent(0.0)} to {SkillText.Percent(1.0)}.");
                 break;
         }
     }
@@ -271,7 +271,7 @@ internal static class SkillCardDetails
             text += $" {monsterName} uses this only below {SkillText.Percent(skill.HealBelowHealth.Value)} health.";
         if (effect.skill_type is "target_heal" or "area_heal")
         {
-            text += " Critical heals restore double health, or triple in " + SkillText.Percent(0.1) + " of critical heals. The chance is the caster\'s Critical Strike.";
+            text += " Critical heals restore double health, or triple in " + SkillText.Percent(0.1) + " of critical heals. The chance is the caster's Critical Strike.";
             if (effect.skill_type == "area_heal")
                 text += " An area heal is critical for all recipients or none.";
         }

@@ -193,7 +193,7 @@ internal sealed class BossListPanel
                 // appended together.
                 var data = Data(index, tracker.Now, playerLevel, position, zone, direction);
                 var watched = _entries[index].Watched;
-                var tooltip = MonsterTooltip.Build(data.Monster, tracker.Now, !data.Silhouette, watched, data.ShowDistance ? data.Offset.magnitude : (float?)null, data.Offset);
+                var tooltip = MonsterTooltip.Build(data.Monster, tracker.Now, !data.Silhouette, watched, data.ShowDistance ? data.Offset.magnitude : null, data.Offset);
                 if (data.Monster.State.IsUp)
                 {
                     up++;
